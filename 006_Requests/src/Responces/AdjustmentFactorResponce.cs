@@ -1,0 +1,30 @@
+using System.Text;
+using FastSendDriver.Enumerations;
+
+namespace FastSendDriver.Responces
+{
+    public class AdjustmentFactorResponce : FSDResponseBase
+    {
+        private int _Adjustment;
+
+        public int Adjustment
+        {
+            get
+            {
+                return this._Adjustment;
+            }
+
+            private set
+            {
+                this._Adjustment = value;
+            }
+        }
+
+        public AdjustmentFactorResponce(byte[] datagram)
+            : base(datagram)
+        {
+            byte[] samplingRate = FSDResponseBase.GetBytes(4, this._Datagram, 8);
+            this.Adjustment = FSDResponseBase.GetInt(samplingRate);
+        }
+    }
+}

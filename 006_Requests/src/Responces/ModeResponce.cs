@@ -1,0 +1,30 @@
+using System.Text;
+using FastSendDriver.Enumerations;
+
+namespace FastSendDriver.Responces
+{
+    public class ModeResponce : FSDResponseBase
+    {
+        private FSDMode _Mode;
+
+        public FSDMode Mode
+        {
+            get
+            {
+                return this._Mode;
+            }
+
+            private set
+            {
+                this._Mode = value;
+            }
+        }
+
+        public ModeResponce(byte[] datagram)
+            : base(datagram)
+        {
+            byte[] samplingRate = FSDResponseBase.GetBytes(4, this._Datagram, 8);
+            this.Mode = FSDMode.GetFrom(FSDResponseBase.GetInt(samplingRate));
+        }
+    }
+}

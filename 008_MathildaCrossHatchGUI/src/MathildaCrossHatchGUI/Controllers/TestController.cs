@@ -1,0 +1,7 @@
+namespace MathildaCrossHatchGUI.Controllers
+{
+    class TestController
+    {
+        
+    }
+}

@@ -1,0 +1,30 @@
+using Trg0314.Enumerations;
+
+namespace Trg0314.Module.Fsd.Command
+{
+    public class Trg0314FsdSend : Trg0314CommandBase
+    {
+        public override Trg0314Module Module
+        {
+            get { return Trg0314Module.FSD; }
+        }
+
+        public override Trg0314Separator Separator
+        {
+            get { return Trg0314Separator.COLON; }
+        }
+
+        public override Trg0314Command Command
+        {
+            get { return Trg0314Command.SEND; }
+        }
+
+        public Trg0314FsdSend()
+        {
+        }
+
+        public Trg0314FsdSend(object parameter) : base(parameter)
+        {
+        }
+    }
+}

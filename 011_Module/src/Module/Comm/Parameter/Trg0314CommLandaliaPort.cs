@@ -1,0 +1,37 @@
+using System;
+using Trg0314.Enumerations;
+
+namespace Trg0314.Module.Comm.Parameter
+{
+    public class Trg0314CommLandaliaPort : Trg0314CommandBase
+    {
+        public override Trg0314Command Command
+        {
+            get { return Trg0314Command.KUKAPORT; }
+        }
+        public override Trg0314Module Module
+        {
+            get { return Trg0314Module.COMM; }
+        }
+        public override Trg0314Separator Separator
+        {
+            get { return Trg0314Separator.DOT; }
+        }
+
+        #region Constructors
+
+        public Trg0314CommLandaliaPort() { }
+
+        public Trg0314CommLandaliaPort(object parameter)
+            : base(parameter)
+        { 
+        }
+        #endregion
+
+        protected override bool IsValid(object parameter)
+        {
+            var value = Convert.ToUInt32(parameter);
+            return (value > 0) && (value <= 65535);
+        }
+    }
+}

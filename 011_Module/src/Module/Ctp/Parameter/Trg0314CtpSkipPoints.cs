@@ -1,0 +1,37 @@
+using System;
+using Trg0314.Enumerations;
+
+namespace Trg0314.Module.Ctp.Parameter
+{
+    public class Trg0314CtpSkipPoints : Trg0314CommandBase
+    {
+        public override Trg0314Command Command
+        {
+            get { return Trg0314Command.SKIP_POINTS; }
+        }
+        public override Trg0314Module Module
+        {
+            get { return Trg0314Module.CTP; }
+        }
+        public override Trg0314Separator Separator
+        {
+            get { return Trg0314Separator.DOT; }
+        }
+
+        #region Constructors
+
+        public Trg0314CtpSkipPoints() { }
+
+        public Trg0314CtpSkipPoints(object parameter)
+            : base(parameter)
+        {
+        }
+        #endregion
+
+        protected override bool IsValid(object parameter)
+        {
+            var value = Convert.ToUInt32(parameter);
+            return (value >= 0) && (value <= 1);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+
+namespace Trg0314.Communication
+{
+    public static class TCPClientExtension
+    {
+        public static TcpState GetState(this TcpClient tcpClient)
+        {
+            var foo = IPGlobalProperties.GetIPGlobalProperties()
+                .GetActiveTcpConnections()
+                .FirstOrDefault(x => x.LocalEndPoint.Equals(tcpClient?.Client?.LocalEndPoint));
+            return foo != null ? foo.State : TcpState.Unknown;
+        }
+    }
+}
