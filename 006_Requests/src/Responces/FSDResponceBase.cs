@@ -51,7 +51,7 @@ namespace FastSendDriver.Responces
         /// <param name="src">The array from which to obtain bytes</param>
         /// <param name="srcOffset">The position from which to start</param>
         /// <returns>The array of bytes</returns>
-        public static byte[] GetBytes(int count, byte[] src, int srcOffset)
+        public static byte[] GetBytes(int count, byte[] src, int srcOffset = 0)
         {
             byte[] result = new byte[count];
 
