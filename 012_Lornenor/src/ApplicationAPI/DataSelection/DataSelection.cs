@@ -3,6 +3,7 @@ namespace TrigerAlgorithm
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using CommonUtilities;
 
     public class DataSelection : ISelection
     {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using System.IO;
-using SRCReaderWriter.Reader.Exceptions;
 using SRCReaderWriter.Reader;
 
 namespace TrigerAlgorithm
