@@ -137,32 +137,32 @@ namespace FastSendDriver.Responces
 
         private static void ProcE1(byte[] datagram, int position, PositionData positionData)
         {
-            positionData.A1 = BitConverter.ToInt32(datagram, position);
+            positionData.E1 = BitConverter.ToInt32(datagram, position);
         }
 
         private static void ProcE2(byte[] datagram, int position, PositionData positionData)
         {
-            positionData.A2 = BitConverter.ToInt32(datagram, position);
+            positionData.E2 = BitConverter.ToInt32(datagram, position);
         }
 
         private static void ProcE3(byte[] datagram, int position, PositionData positionData)
         {
-            positionData.A3 = BitConverter.ToInt32(datagram, position);
+            positionData.E3 = BitConverter.ToInt32(datagram, position);
         }
 
         private static void ProcE4(byte[] datagram, int position, PositionData positionData)
         {
-            positionData.A4 = BitConverter.ToInt32(datagram, position);
+            positionData.E4 = BitConverter.ToInt32(datagram, position);
         }
 
         private static void ProcE5(byte[] datagram, int position, PositionData positionData)
         {
-            positionData.A5 = BitConverter.ToInt32(datagram, position);
+            positionData.E5 = BitConverter.ToInt32(datagram, position);
         }
 
         private static void ProcE6(byte[] datagram, int position, PositionData positionData)
         {
-            positionData.A6 = BitConverter.ToInt32(datagram, position);
+            positionData.E6 = BitConverter.ToInt32(datagram, position);
         }
 
         private static void ProcSTATUS(byte[] datagram, int position, PositionData positionData)

@@ -1,0 +1,31 @@
+// Starts one device stand-in as a process: DeviceStandIns.exe fsd [port] | trg0314 [commandPort dataPort] | a1560
+using System;
+
+namespace DeviceStandIns
+{
+    public static class Program
+    {
+        private static int Arg(string[] args, int index, int fallback)
+        {
+            return args.Length > index ? int.Parse(args[index]) : fallback;
+        }
+
+        public static int Main(string[] args)
+        {
+            IDisposable standIn;
+            switch (args.Length > 0 ? args[0] : string.Empty)
+            {
+                case "fsd":
+                    standIn = new FsdStandIn(Arg(args, 1, 24674));
+                    break;
+                default:
+                    Console.Error.WriteLine("usage: DeviceStandIns.exe fsd [port]");
+                    return 1;
+            }
+            Console.WriteLine("{0} stand-in running on 127.0.0.1; Enter or end of input stops it", args[0]);
+            Console.ReadLine();
+            standIn.Dispose();
+            return 0;
+        }
+    }
+}
