@@ -156,14 +156,17 @@ namespace FastSendDriver
 
         private AutoResetEvent CreateOrGet(Packettype ptype)
         {
-            AutoResetEvent evt = null;
-            _WaitDict.TryGetValue(ptype, out evt);
-            if (evt == null)
+            lock (_WaitDict)
             {
-                evt = new AutoResetEvent(false);
-                _WaitDict.Add(ptype, evt);
+                AutoResetEvent evt = null;
+                _WaitDict.TryGetValue(ptype, out evt);
+                if (evt == null)
+                {
+                    evt = new AutoResetEvent(false);
+                    _WaitDict.Add(ptype, evt);
+                }
+                return evt;
             }
-            return evt;
         }
 
         public static string GetLocalIPAddress()

@@ -18,8 +18,11 @@ namespace DeviceStandIns
                 case "fsd":
                     standIn = new FsdStandIn(Arg(args, 1, 24674));
                     break;
+                case "trg0314":
+                    standIn = new Trg0314StandIn(Arg(args, 1, 2000), Arg(args, 2, 2001));
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: DeviceStandIns.exe fsd [port]");
+                    Console.Error.WriteLine("usage: DeviceStandIns.exe fsd [port] | trg0314 [commandPort dataPort]");
                     return 1;
             }
             Console.WriteLine("{0} stand-in running on 127.0.0.1; Enter or end of input stops it", args[0]);

@@ -4,6 +4,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
+// Device stand-ins, fixed settings and the emulator's ports are shared: tests run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Robotics.Tests
 {
     public static class Ports

@@ -193,6 +193,7 @@ namespace Trg0314
             _DataListener.OnPacketReceived += _DataListener_OnPacketReceived;
 
             _Commander.Connect(IP, CommandPort);
+            _DataListener.Connect(IP, DataPort);
             Connected = true;
         }
 
@@ -1033,12 +1034,12 @@ namespace Trg0314
                     for (var k = 0; k < raster[i].Count; k++)
                     {
                         byte[] bI = BitConverter.GetBytes((long)((long)i << 32) + (i % 2 == 1 ? raster[i].Count - k - 1 : k));
-                        byte[] b0 = BitConverter.GetBytes(raster[i][k][0]);
-                        byte[] b1 = BitConverter.GetBytes(raster[i][k][1]);
-                        byte[] b2 = BitConverter.GetBytes(raster[i][k][2]);
-                        byte[] b3 = BitConverter.GetBytes(raster[i][k][3]);
-                        byte[] b4 = BitConverter.GetBytes(raster[i][k][4]);
-                        byte[] b5 = BitConverter.GetBytes(raster[i][k][5]);
+                        byte[] b0 = BitConverter.GetBytes((float)raster[i][k][0]);
+                        byte[] b1 = BitConverter.GetBytes((float)raster[i][k][1]);
+                        byte[] b2 = BitConverter.GetBytes((float)raster[i][k][2]);
+                        byte[] b3 = BitConverter.GetBytes((float)raster[i][k][3]);
+                        byte[] b4 = BitConverter.GetBytes((float)raster[i][k][4]);
+                        byte[] b5 = BitConverter.GetBytes((float)raster[i][k][5]);
 
                         Buffer.BlockCopy(bI, 0, buff, 0, 8);
                         Buffer.BlockCopy(b0, 0, buff, 8, 4);
@@ -1176,16 +1177,19 @@ namespace Trg0314
 
         private AutoResetEvent CreateOrGet(string complexCommand)
         {
-            AutoResetEvent waitEvent = null;
-            _WaitDict.TryGetValue(complexCommand, out waitEvent);
-
-            if (waitEvent == null)
+            lock (_WaitDict)
             {
-                waitEvent = new AutoResetEvent(false);
-                _WaitDict.Add(complexCommand, waitEvent);
-            }
+                AutoResetEvent waitEvent = null;
+                _WaitDict.TryGetValue(complexCommand, out waitEvent);
 
-            return waitEvent;
+                if (waitEvent == null)
+                {
+                    waitEvent = new AutoResetEvent(false);
+                    _WaitDict.Add(complexCommand, waitEvent);
+                }
+
+                return waitEvent;
+            }
         }
         #endregion
 
@@ -1251,7 +1255,13 @@ namespace Trg0314
                         {new Trg0314CommDataPort().GetComplexCommand_str(), ProcCommDataPort},
                         {new Trg0314CommLanPort().GetComplexCommand_str(), ProcCommCmdPort},
                         {new Trg0314CommLocalFsdPort().GetComplexCommand_str(), ProcCommFsdLocalPort},
-                        {new Trg0314CommRemoteFsdPort().GetComplexCommand_str(), ProcCommFsdRemotePort}
+                        {new Trg0314CommRemoteFsdPort().GetComplexCommand_str(), ProcCommFsdRemotePort},
+                        {new Trg0314QeiStart().GetComplexCommand_str(), ProcCommand},
+                        {new Trg0314QeiStop().GetComplexCommand_str(), ProcCommand},
+                        {new Trg0314QeiReset().GetComplexCommand_str(), ProcCommand},
+                        {new Trg0314QeiSkipPoints().GetComplexCommand_str(), ProcQeiSkipPoints},
+                        {new Trg0314GpioSet(0).GetComplexCommand_str(), ProcCommand},
+                        {new Trg0314GpioClear(0).GetComplexCommand_str(), ProcCommand}
                     };
                 }
 
@@ -1413,6 +1423,13 @@ namespace Trg0314
             _ProcGeneral(message);
 
             _CtppPtOffset = Convert.ToUInt32(message.Parameter);
+        }
+
+        private void ProcQeiSkipPoints(Trg0314CommandMessage message)
+        {
+            _ProcGeneral(message);
+
+            _QeiSkipPoints = Convert.ToUInt32(message.Parameter);
         }
 
         private void ProcRasterI(Trg0314CommandMessage message)

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Diagnostics;
-using Packet;
 
 namespace Trg0314
 {
