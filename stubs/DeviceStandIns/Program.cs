@@ -21,8 +21,11 @@ namespace DeviceStandIns
                 case "trg0314":
                     standIn = new Trg0314StandIn(Arg(args, 1, 2000), Arg(args, 2, 2001));
                     break;
+                case "a1560":
+                    standIn = new A1560StandIn();
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: DeviceStandIns.exe fsd [port] | trg0314 [commandPort dataPort]");
+                    Console.Error.WriteLine("usage: DeviceStandIns.exe fsd [port] | trg0314 [commandPort dataPort] | a1560");
                     return 1;
             }
             Console.WriteLine("{0} stand-in running on 127.0.0.1; Enter or end of input stops it", args[0]);

@@ -11,7 +11,7 @@ namespace Trg0314.Communication
         {
             var foo = IPGlobalProperties.GetIPGlobalProperties()
                 .GetActiveTcpConnections()
-                .FirstOrDefault(x => x.LocalEndPoint.Equals(tcpClient?.Client?.LocalEndPoint));
+                .FirstOrDefault(x => x.LocalEndPoint.Equals(tcpClient?.Client?.LocalEndPoint) && x.RemoteEndPoint.Equals(tcpClient?.Client?.RemoteEndPoint));
             return foo != null ? foo.State : TcpState.Unknown;
         }
     }
