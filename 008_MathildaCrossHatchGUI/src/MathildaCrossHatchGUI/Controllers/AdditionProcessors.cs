@@ -123,7 +123,7 @@ namespace MathildaCrossHatchGUI.Controllers
 
         protected override void ProcessData(AcousticInspectionData acousticInspectionData)
         {
-            foreach (AcousticInspectionVector i in acousticInspectionData)
+            foreach (A1560V01AcousticInspectionVector i in acousticInspectionData)
             {
                 if (i == null) continue;
 

@@ -324,10 +324,10 @@ namespace MathildaCrossHatchGUI.Controllers
                 {
                     SampleRateMhz = _mainViewModel.SamplingFrequency,
                     Gate = _mainViewModel.Gate,
-                    MaxPointCalculated = _mainViewModel.PlotDisplayType == PlotDisplayTypeEnum.MaxPoint ||
-                                         _mainViewModel.PlotDisplayType == PlotDisplayTypeEnum.Both,
-                    MaxEnvelopeCalculated = _mainViewModel.PlotDisplayType == PlotDisplayTypeEnum.MaxEnvelope ||
-                                            _mainViewModel.PlotDisplayType == PlotDisplayTypeEnum.Both
+                    MaxPointCalculated = _mainViewModel.PlotDisplayType == (int)PlotDisplayTypeEnum.MaxPoint ||
+                                         _mainViewModel.PlotDisplayType == (int)PlotDisplayTypeEnum.Both,
+                    MaxEnvelopeCalculated = _mainViewModel.PlotDisplayType == (int)PlotDisplayTypeEnum.MaxEnvelope ||
+                                            _mainViewModel.PlotDisplayType == (int)PlotDisplayTypeEnum.Both
                 };
                 stats.vector = vector;
                 _ascanViewModel.Gate = _mainViewModel.Gate;
@@ -349,7 +349,7 @@ namespace MathildaCrossHatchGUI.Controllers
             _mainViewModel.PropertyChanged += _mainViewModel_PropertyChanged;
             _mainViewModel.PlotViewModel = _cscanViewModel;
             MainViewDataContext = _mainViewModel;
-            _mainViewModel.PlotDisplayType = PlotDisplayTypeEnum.Both;
+            _mainViewModel.PlotDisplayType = (int)PlotDisplayTypeEnum.Both;
             _mainViewModel.Gate = new Gate();
             _ascanViewModel.Gate = new Gate();
 

@@ -81,9 +81,9 @@ namespace MathildaCrossHatchGUI.ViewModels
                 var ampl = AscanUnits.FromAdcValue(this.VectorStats.MaxEnvelopeValue);
                 string strAmpl = ampl.ToString(System.Globalization.CultureInfo.CurrentCulture);
 
-                string strAmplUnits = AscanUnits.PlotYUnits == PlotYUnitsEnum.Procent ? "%" : "";
+                string strAmplUnits = AscanUnits.PlotYUnits == PlotYUnitsEnum.Percent ? "%" : "";
 
-                string strSampleUnits = (AscanUnits.PlotXUnits == PlotXUnitsEnum.mm ? "mm" : AscanUnits.PlotXUnits == PlotXUnitsEnum.MicroSec ? "μS" : "");
+                string strSampleUnits = (AscanUnits.PlotXUnits == PlotXUnitsEnum.mm ? "mm" : AscanUnits.PlotXUnits == PlotXUnitsEnum.μS ? "μS" : "");
 
                 string maxEnvText = "↙ " + strSample + strSampleUnits + " , " + strAmpl + strAmplUnits;
 
@@ -101,9 +101,9 @@ namespace MathildaCrossHatchGUI.ViewModels
                 var ampl = AscanUnits.FromAdcValue(this.VectorStats.MaxPointValue);
                 string strAmpl = ampl.ToString(System.Globalization.CultureInfo.CurrentCulture);
 
-                string strAmplUnits = AscanUnits.PlotYUnits == PlotYUnitsEnum.Procent ? "%" : "";
+                string strAmplUnits = AscanUnits.PlotYUnits == PlotYUnitsEnum.Percent ? "%" : "";
 
-                string strSampleUnits = (AscanUnits.PlotXUnits == PlotXUnitsEnum.mm ? "mm" : AscanUnits.PlotXUnits == PlotXUnitsEnum.MicroSec ? "μS" : "");
+                string strSampleUnits = (AscanUnits.PlotXUnits == PlotXUnitsEnum.mm ? "mm" : AscanUnits.PlotXUnits == PlotXUnitsEnum.μS ? "μS" : "");
 
                 string maxEnvText = strSample + strSampleUnits + " , " + strAmpl + strAmplUnits + " ↘";
 
@@ -203,7 +203,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         /// <returns></returns>
         private string xFormatter(double value)
         {
-            var format = AscanUnits.PlotXUnits == PlotXUnitsEnum.mm ? "mm" : AscanUnits.PlotXUnits == PlotXUnitsEnum.MicroSec ? "μS" : "";
+            var format = AscanUnits.PlotXUnits == PlotXUnitsEnum.mm ? "mm" : AscanUnits.PlotXUnits == PlotXUnitsEnum.μS ? "μS" : "";
             double data = AscanUnitsHelper.FromSamples((int)value, AscanUnits.PlotXUnits, this._lastVectorSamplingRate, AscanUnits.SpeedOfSoundMetersPerSec);
             return data.ToString(System.Globalization.CultureInfo.CurrentCulture) + format;
         }
