@@ -46,27 +46,8 @@ namespace DeviceStandIns
             _Data = new TcpListener(IPAddress.Loopback, dataPort);
             _Control.Start();
             _Data.Start();
-            Start(() => Accept(_Control, Serve));
-            Start(() => Accept(_Data, client => { lock (_Lock) _DataClient = client; }));
-        }
-
-        private static void Start(ThreadStart work)
-        {
-            new Thread(work) { IsBackground = true, Name = "A1560 stand-in" }.Start();
-        }
-
-        private static void Accept(TcpListener listener, Action<TcpClient> serve)
-        {
-            try
-            {
-                while (true)
-                {
-                    var client = listener.AcceptTcpClient();
-                    Start(() => serve(client));
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            Program.Start(() => Program.Accept(_Control, Serve));
+            Program.Start(() => Program.Accept(_Data, client => { lock (_Lock) _DataClient = client; }));
         }
 
         public bool Running { get { lock (_Lock) return _Running; } }
@@ -120,7 +101,7 @@ namespace DeviceStandIns
             {
                 case "RUN":
                     if (number == 1 && !_Running)
-                        Start(Acquire);
+                        Program.Start(Acquire);
                     _Running = number == 1;
                     return "OK";
                 case "ONCE":

@@ -38,7 +38,7 @@ namespace DeviceStandIns
         public FsdStandIn(int port = 24674)
         {
             _Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            new Thread(Run) { IsBackground = true, Name = "FSD stand-in" }.Start();
+            Program.Start(Run);
         }
 
         private int Now { get { return (int)_Clock.ElapsedMilliseconds; } }

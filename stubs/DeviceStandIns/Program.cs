@@ -1,10 +1,32 @@
 // Starts one device stand-in as a process: DeviceStandIns.exe fsd [port] | trg0314 [commandPort dataPort] | a1560
 using System;
+using System.Net.Sockets;
+using System.Threading;
 
 namespace DeviceStandIns
 {
     public static class Program
     {
+        internal static void Start(ThreadStart work)
+        {
+            new Thread(work) { IsBackground = true, Name = "device stand-in" }.Start();
+        }
+
+        /// <summary>Serves each client that connects, on a thread of its own, until the listener stops.</summary>
+        internal static void Accept(TcpListener listener, Action<TcpClient> serve)
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = listener.AcceptTcpClient();
+                    Start(() => serve(client));
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
         private static int Arg(string[] args, int index, int fallback)
         {
             return args.Length > index ? int.Parse(args[index]) : fallback;

@@ -63,27 +63,8 @@ namespace DeviceStandIns
             _DataListener = new TcpListener(IPAddress.Loopback, dataPort);
             _CommandListener.Start();
             _DataListener.Start();
-            Start(() => Accept(_CommandListener, ServeCommands));
-            Start(() => Accept(_DataListener, ServeData));
-        }
-
-        private static void Start(ThreadStart work)
-        {
-            new Thread(work) { IsBackground = true, Name = "TRG0314 stand-in" }.Start();
-        }
-
-        private static void Accept(TcpListener listener, Action<TcpClient> serve)
-        {
-            try
-            {
-                while (true)
-                {
-                    var client = listener.AcceptTcpClient();
-                    Start(() => serve(client));
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            Program.Start(() => Program.Accept(_CommandListener, ServeCommands));
+            Program.Start(() => Program.Accept(_DataListener, ServeData));
         }
 
         public int Value(string parameter)
@@ -204,7 +185,7 @@ namespace DeviceStandIns
                     _Fsd?.Close();
                     _Fsd = new UdpClient(new IPEndPoint(IPAddress.Any, localPort));
                     var fsd = _Fsd;
-                    Start(() => ReceiveFromFsd(fsd));
+                    Program.Start(() => ReceiveFromFsd(fsd));
                 }
                 _Fsd.Send(datagram, datagram.Length, remote);
             }
