@@ -112,6 +112,7 @@ namespace DeviceStandIns
                     return Reply("SCN0", Now);
                 case "POSQ":
                     int ios = (_Scanning ? 1 : 0) | (Mode == 0 ? 16 : 32) | (_SyncIn ? 64 : 0);
+                    // STATUS 0: no error
                     return Reply("POSD", 1, X, 2, Y, 4, Z, 16, A, 32, B, 64, C, 0x400, 0, 0x800, _Count, 0x1000, Now, 0x4000, ios);
                 case "RORI":
                     return Reply("ORID", _ScanStartX, _ScanStartX % RasterSize);
