@@ -7,10 +7,25 @@ using System.Threading;
 // Device stand-ins, fixed settings and the emulator's ports are shared: tests run one after another.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Robotics.Tests
 {
     public static class Ports
     {
+        // The TRG0314 data listener holds a pool thread for as long as it is connected, and the clients'
+        // answers come on pool threads: with the pool's minimum of one thread a core, a new thread
+        // would come only after the clients' 500 ms wait for an answer.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void EnoughPoolThreads()
+        {
+            ThreadPool.SetMinThreads(32, 32);
+        }
+
         /// <summary>A TCP and UDP port on 127.0.0.1 that nothing listens on right now.</summary>
         public static int Free()
         {
