@@ -17,13 +17,18 @@ namespace Robotics.Tests
 {
     public static class Ports
     {
-        // The TRG0314 data listener holds a pool thread for as long as it is connected, and the clients'
-        // answers come on pool threads: with the pool's minimum of one thread a core, a new thread
-        // would come only after the clients' 500 ms wait for an answer.
+        // The TRG0314 data listener holds a pool thread for as long as it is connected, the emulator's
+        // workers hold more, and the clients' answers come on pool threads; Mono adds a pool thread
+        // only every half second, whatever the minimum, later than the clients' 500 ms wait for an
+        // answer: start the threads before the tests.
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void EnoughPoolThreads()
         {
             ThreadPool.SetMinThreads(32, 32);
+            var started = new CountdownEvent(8);
+            for (int i = 0; i < 8; i++)
+                ThreadPool.QueueUserWorkItem(_ => { started.Signal(); started.Wait(); });
+            started.Wait(10000);
         }
 
         /// <summary>A TCP and UDP port on 127.0.0.1 that nothing listens on right now.</summary>
