@@ -3,7 +3,8 @@
 // "OK <MODULE><sep><COMMAND>[ <value>]\r\n" (a command's after it is acted on), an unknown module or command gets "ERROR <line>\r\n".
 // Data port (TCP): after CTP:START it streams 40-byte CTP packets at CTP.PRR packets per second until
 // CTP:STOP (ids from CTP.PACKET_ID_START by CTP.PACKET_ID_INCR; in CTP.MODE 2 the positions of the loaded
-// raster, the robot staying at the last one); the 32-byte raster records that the client writes to it are
+// raster, the robot staying at the last one; in the other modes at 0, as no robot positions reach this
+// stand-in); the 32-byte raster records that the client writes to it are
 // stored (RASTER:RESET clears them). FSD:SEND <hex> relays the datagram over UDP to COMM.FSD_IP1..4 :
 // COMM.REMOTE_FSDPORT from COMM.LOCAL_FSDPORT (FSD:START relays a scan-on), every UDP answer comes back on
 // the command port as "FSD.ANSWER <hex>\r\n".
