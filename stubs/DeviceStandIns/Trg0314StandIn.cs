@@ -7,7 +7,7 @@
 // stand-in); the 32-byte raster records that the client writes to it are
 // stored (RASTER:RESET clears them). FSD:SEND <hex> relays the datagram over UDP to COMM.FSD_IP1..4 :
 // COMM.REMOTE_FSDPORT from COMM.LOCAL_FSDPORT (FSD:START relays a scan-on), every UDP answer comes back on
-// the command port as "FSD.ANSWER <hex>\r\n".
+// the command connection that sent the last line as "FSD.ANSWER <hex>\r\n"; other answers on the line's own.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,29 +79,31 @@ namespace DeviceStandIns
 
         private void ServeCommands(TcpClient client)
         {
-            lock (_Lock)
-                _CommandClient = client;
             try
             {
                 var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
                 string line;
                 while ((line = reader.ReadLine()) != null)
                     if (line.Length > 0)
-                        Execute(line);
+                    {
+                        lock (_Lock)
+                            _CommandClient = client;
+                        Execute(line, client);
+                    }
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
         }
 
-        private void Answer(string answer)
+        private void Answer(string answer, TcpClient client)
         {
             var bytes = Encoding.ASCII.GetBytes(answer + "\r\n");
             lock (_Lock)
-                try { _CommandClient.GetStream().Write(bytes, 0, bytes.Length); }
+                try { client.GetStream().Write(bytes, 0, bytes.Length); }
                 catch (Exception) { }
         }
 
-        private void Execute(string line)
+        private void Execute(string line, TcpClient client)
         {
             string command = line.Split(' ')[0];
             string value = line.Length > command.Length ? line.Substring(command.Length + 1) : null;
@@ -110,7 +112,7 @@ namespace DeviceStandIns
             bool isParameter = command.Contains('.');
             if (parts.Length != 2 || !(isParameter ? KnownParameters : KnownCommands).TryGetValue(parts[0], out known) || !known.Contains(" " + parts[1] + " "))
             {
-                Answer("ERROR " + line);
+                Answer("ERROR " + line, client);
                 return;
             }
             if (isParameter)
@@ -122,13 +124,13 @@ namespace DeviceStandIns
                     else
                         value = Parameters.ContainsKey(command) ? Parameters[command] : "0";
                 }
-                Answer("OK " + command + " " + value);
+                Answer("OK " + command + " " + value, client);
                 return;
             }
             if (command == "GPIO:GET")
                 value = ((Gpio >> int.Parse(value)) & 1).ToString();
             Act(parts[0], parts[1], value);
-            Answer(value == null ? "OK " + command : "OK " + command + " " + value);
+            Answer(value == null ? "OK " + command : "OK " + command + " " + value, client);
         }
 
         private void Act(string module, string command, string value)
@@ -200,7 +202,7 @@ namespace DeviceStandIns
                 {
                     var from = new IPEndPoint(IPAddress.Any, 0);
                     var answer = fsd.Receive(ref from);
-                    Answer("FSD.ANSWER " + BitConverter.ToString(answer).Replace("-", " "));
+                    Answer("FSD.ANSWER " + BitConverter.ToString(answer).Replace("-", " "), _CommandClient);
                 }
             }
             catch (SocketException) { }

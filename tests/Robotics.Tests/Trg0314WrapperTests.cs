@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using DeviceStandIns;
 using FastSendDriver.Enumerations;
 using Trg0314;
@@ -34,6 +36,8 @@ namespace Robotics.Tests
                 Assert.True(wrapper.Trg0314Client.Connected);
                 Assert.True(wrapper.Trg0314Client.IsReachable());
 
+                Assert.Throws<IndexOutOfRangeException>(() => wrapper.RasterMultiplicity = 0);
+                wrapper.RasterMultiplicity = 2;
                 wrapper.Params = new Parameters { Mode = 0, PRR = 100, PacketIdIncr = 1, WaitForLandalia = 0, RasterMultiplicity = 1 };
                 wrapper.Start();
                 Assert.True(wrapper.Trg0314Client.CtpActive);
@@ -54,6 +58,13 @@ namespace Robotics.Tests
             using (var wrapper = new TRG0314Wrapper { IP = "127.0.0.1", CommandPort = board.CommandPort, DataPort = board.DataPort })
             {
                 wrapper.Connect();
+                // a line from another connection, closed since, is answered on it and not on the client's
+                using (var probe = new TcpClient("127.0.0.1", board.CommandPort))
+                {
+                    probe.GetStream().Write(Encoding.ASCII.GetBytes("CTP.PRR\r\n"), 0, 9);
+                    probe.GetStream().ReadTimeout = 2000;
+                    Assert.Equal("OK CTP.PRR 0", new StreamReader(probe.GetStream()).ReadLine());
+                }
                 var client = wrapper.Trg0314Client;
                 client.CommFsdIp = IPAddress.Loopback;
                 client.CommFsdRemotePort = (ushort)fsd.Port;

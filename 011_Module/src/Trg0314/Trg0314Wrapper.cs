@@ -394,7 +394,7 @@ namespace Trg0314
             }
             set
             {
-                if (_RasterMultiplicity < 1)
+                if (value < 1)
                     throw new IndexOutOfRangeException();
 
                 if (value == _RasterMultiplicity)

@@ -1308,44 +1308,44 @@ namespace Trg0314
 
         private void ProcFsdMode(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _FsdMode = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtpMode(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpMode = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtpPacketIdIncr(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpPacketIdIncr = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtpPacketIdStart(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpPacketIdStart = Convert.ToUInt64(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtpPrr(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpPrr = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtpDelay(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpDelay = Convert.ToInt64(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcIpAddrByte(Trg0314CommandMessage message)
@@ -1357,16 +1357,16 @@ namespace Trg0314
 
         private void ProcCtpWaitForLandalia(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpWaitForLandalia = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtpShift(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpShift = Convert.ToInt64(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCommDataPort(Trg0314CommandMessage message)
@@ -1406,44 +1406,44 @@ namespace Trg0314
 
         private void ProcCtpSkipPoints(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtpSkipPoints = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtppPrr(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtppPrr = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcCtppPtOffset(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _CtppPtOffset = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcQeiSkipPoints(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _QeiSkipPoints = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcRasterI(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _RasterI = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void ProcRasterK(Trg0314CommandMessage message)
         {
-            _ProcGeneral(message);
-
             _RasterK = Convert.ToUInt32(message.Parameter);
+
+            _ProcGeneral(message);
         }
 
         private void _ProcGeneral(Trg0314CommandMessage message)

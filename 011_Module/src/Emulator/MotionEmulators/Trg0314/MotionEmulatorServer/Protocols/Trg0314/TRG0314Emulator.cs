@@ -155,7 +155,7 @@ namespace Trg0314
                                 else
                                     dmessage = new Trg0314DataMessage(
                                         CtpState,
-                                        Trg0314Actor.Path,
+                                        trgMessage.Path,
                                         0,
                                         trg0314Actor.CurPacketId,
                                         trgMessage.Ctp_x, 
