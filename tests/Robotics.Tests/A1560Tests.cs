@@ -163,6 +163,14 @@ namespace Robotics.Tests
                 Assert.Equal(new[] { 0, 1 }, received.Select(d => d.Id));
                 System.Threading.Thread.Sleep(50);
                 Assert.Equal(2, received.Count);
+
+                // a length change with a frame of the old length still in flight (the device sends it after the change)
+                a1560.VectorLengthSamples = 128;
+                device.Parameters["ASCAN_SAMPLES"] = 256;
+                a1560.Start();
+                device.Parameters["ASCAN_SAMPLES"] = 128;
+                a1560.Start();
+                Assert.True(Ports.WaitFor(() => { lock (received) return received.Any(d => d.Id == 3 && d.Vector.Length == 128 && d.Vector.Max(v => Math.Abs((int)v)) == 1000); }));
             });
         }
 

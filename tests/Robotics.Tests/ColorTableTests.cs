@@ -22,6 +22,9 @@ namespace Robotics.Tests
 
             Assert.Equal(Color.FromArgb(110, 120, 130).ToArgb(), function.GetValue(500).ToArgb());
             Assert.Equal(0xFF1E140Au, function.GetValueGL(0));
+            Assert.Equal(0xFF6E645Au, function.GetValueGL(400));
+            function.SetThreshold(50);
+            Assert.Equal(0u, function.GetValueGL(400));
 
             function.SetThreshold(10);
             Assert.Equal(0, function.GetValue(99).A);

@@ -66,6 +66,15 @@ namespace Robotics.Tests
             Assert.Equal(20f, recorder.Lines[0][2].Coordinate.X);
             Assert.Equal(0f, recorder.Lines[1][2].dist);
             Assert.Equal(new[] { Range(1, 9), Range(11, 19), Range(21, 25), Range(27, 35), Range(37, 45) }.SelectMany(r => r), recorder.NotUsed);
+
+            if (algorithm == typeof(DataDistanceSelection)) // a run-up before line 1, from x = 26: its first raster point goes to a trigger of line 1
+            {
+                selection.SetRaster(Raster(), 1);
+                recorder.Lines.Clear();
+                foreach (var point in Path().Take(26).Concat(Enumerable.Range(0, 28).Select(i => Point(26 + i, 26 - i, 5, 1))))
+                    selection.NewTriggerPoint(point);
+                Assert.Equal(new long[] { 32, 42, 52 }, recorder.Lines[1].Select(p => p.TrgId));
+            }
         }
 
         [Fact]

@@ -125,6 +125,13 @@ namespace A1560ProtoV01LL
                 var header = new byte[A1560V01AcousticInspectionVector.VectorOffset];
                 while (ReadFully(stream, header, 0))
                 {
+                    // not a frame's start (the rest of a frame sent before a length change): find the next frame by its magic number
+                    while (BitConverter.ToUInt32(header, A1560V01AcousticInspectionVector.MagicNumberOffset) != A1560V01AcousticInspectionVector.MagicNumber)
+                    {
+                        Array.Copy(header, 1, header, 0, header.Length - 1);
+                        if (!ReadFully(stream, header, header.Length - 1))
+                            return;
+                    }
                     // the header has come: the samples that follow are as many as the device was last set to
                     int samples = AscanSamples.LastValue;
                     var frame = new byte[A1560V01AcousticInspectionVector.CalcVectorBytesCount(samples)];

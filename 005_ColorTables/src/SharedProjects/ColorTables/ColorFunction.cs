@@ -62,6 +62,7 @@ namespace ColorTables
         public void SetThreshold(int threshold)
         {
             thresholdPC = threshold;
+            glValues.Clear();
         }
 
         private void UpdateAmplitudes()

@@ -81,6 +81,7 @@ namespace TrigerAlgorithm
                 _nextRasterPoint = _currentRasterLine[0];
                 _currentRasterLine.RemoveAt(0);
                 _lineAccumulator.Clear();
+                _lastPoint = null;
             }
 
             // error detection
