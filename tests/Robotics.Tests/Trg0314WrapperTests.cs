@@ -58,7 +58,7 @@ namespace Robotics.Tests
             using (var wrapper = new TRG0314Wrapper { IP = "127.0.0.1", CommandPort = board.CommandPort, DataPort = board.DataPort })
             {
                 wrapper.Connect();
-                // a line from another connection, closed since, is answered on it and not on the client's
+                // a probe's line is answered on the probe; once it closes, the client still hears its own answers
                 using (var probe = new TcpClient("127.0.0.1", board.CommandPort))
                 {
                     probe.GetStream().Write(Encoding.ASCII.GetBytes("CTP.PRR\r\n"), 0, 9);
