@@ -97,9 +97,6 @@ namespace FileOperations
             {
                 serializer.Serialize(stream, objToSerialize);
             }
-            catch
-            {
-            }
             finally
             {
                 stream.Close();
@@ -124,6 +121,40 @@ namespace FileOperations
             }
 
             return obj;
+        }
+
+        //! Stream of a package part that closes its package when it is closed
+        private class PackagePartStream : Stream
+        {
+            private readonly Package _package;
+            private readonly Stream _partStream;
+
+            public PackagePartStream(Package package, Stream partStream)
+            {
+                _package = package;
+                _partStream = partStream;
+            }
+
+            public override bool CanRead { get { return _partStream.CanRead; } }
+            public override bool CanSeek { get { return _partStream.CanSeek; } }
+            public override bool CanWrite { get { return _partStream.CanWrite; } }
+            public override long Length { get { return _partStream.Length; } }
+            public override long Position { get { return _partStream.Position; } set { _partStream.Position = value; } }
+            public override void Flush() { _partStream.Flush(); }
+            public override int Read(byte[] buffer, int offset, int count) { return _partStream.Read(buffer, offset, count); }
+            public override long Seek(long offset, SeekOrigin origin) { return _partStream.Seek(offset, origin); }
+            public override void SetLength(long value) { _partStream.SetLength(value); }
+            public override void Write(byte[] buffer, int offset, int count) { _partStream.Write(buffer, offset, count); }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                {
+                    _partStream.Dispose();
+                    _package.Close();
+                }
+                base.Dispose(disposing);
+            }
         }
 
         #endregion
@@ -151,7 +182,12 @@ namespace FileOperations
         public static Stream GetStreamFromPackage(string packagePath, bool writePermissionRequired = false, params string[] partPath)
         {
             var package = GetPackage(packagePath, writePermissionRequired);
-            return GetStreamFromPackage(package, writePermissionRequired, partPath);
+            var stream = GetStreamFromPackage(package, writePermissionRequired, partPath);
+            if (stream != null)
+                return new PackagePartStream(package, stream);
+
+            package.Close();
+            return null;
         }
 
         public static void WriteStreamToPackage(string packagePath, Stream stream, params string[] partPath)

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -50,14 +53,14 @@ namespace FileOperations
 
                 if (firstException != null)
                     return null;
-
-                return DeSerialize(xmlPath, errorAction, false);
             }
             catch (Exception exception)
             {
                 Trace.TraceError(exception.ToString());
                 return null;
             }
+
+            return DeSerialize(xmlPath, errorAction, false);
         }
 
         //! Extracts the object from the path. On any exception, acts according to errorAction and returns a default instance (or rethrows for ThrowException).
@@ -110,7 +113,7 @@ namespace FileOperations
 
             if (isBinarySerializing)
             {
-                var deserializer = new BinaryFormatter();
+                var deserializer = new BinaryFormatter { Binder = new TDataBinder() };
                 retVal = deserializer.Deserialize(stream);
             }
             else
@@ -141,7 +144,7 @@ namespace FileOperations
             catch(Exception exception)
             {
                 Trace.TraceWarning(exception.ToString());
-                return; 
+                throw;
             }
         }
 
@@ -162,6 +165,40 @@ namespace FileOperations
             {
                 var xmlSerializer = new XmlSerializer(typeof(TData));
                 xmlSerializer.Serialize(streamToSerialize, obj);
+            }
+        }
+
+        //! Lets the binary formatter create only TData and the types of its serialized fields
+        private sealed class TDataBinder : SerializationBinder
+        {
+            private readonly HashSet<Type> _allowedTypes = new HashSet<Type>();
+
+            public TDataBinder()
+            {
+                AddType(typeof(TData));
+            }
+
+            private void AddType(Type type)
+            {
+                if (!_allowedTypes.Add(type))
+                    return;
+                if (type.HasElementType)
+                    AddType(type.GetElementType());
+                foreach (var argument in type.GetGenericArguments())
+                    AddType(argument);
+                for (var declaring = type; declaring != null; declaring = declaring.BaseType)
+                    foreach (var field in declaring.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!field.IsNotSerialized)
+                            AddType(field.FieldType);
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var assembly = new AssemblyName(assemblyName).Name;
+                var type = _allowedTypes.FirstOrDefault(t => t.FullName == typeName && t.Assembly.GetName().Name == assembly);
+                if (type == null)
+                    throw new SerializationException(String.Format("SerializerHelper<{0}>: type '{1}' is not expected", typeof(TData), typeName));
+                return type;
             }
         }
     }

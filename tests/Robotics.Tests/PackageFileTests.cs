@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Text;
 using FileOperations;
 using Xunit;
@@ -30,13 +31,16 @@ namespace Robotics.Tests
                 Assert.Equal(3, sample.Count);
                 PackageReaderWriter.DeletePart(package, "Sample.xml");
                 Assert.Null(PackageReaderWriter.DeserializeFromPackage<Sample>(package, "Sample.xml"));
+                Assert.Throws<InvalidOperationException>(() => PackageReaderWriter.SerializeToPackage<object>(package, new Sample(), "Other.xml"));
 
-                // Reads last: a part read as a stream keeps the package open for reading.
                 using (var stream = PackageReaderWriter.GetStreamFromPackage(package, false, "Raster", "Fine.src"))
                     Assert.Equal("LIN X 1", new StreamReader(stream).ReadToEnd());
                 var extracted = PackageReaderWriter.LoadFileFromPackageToTempFile(package, "Raster", "Fine.src");
                 Assert.Equal("LIN X 1", File.ReadAllText(extracted));
                 File.Delete(extracted);
+                // Closing a part's stream closes its package, so it can be written again.
+                PackageReaderWriter.DeletePart(package, "Raster", "Fine.src");
+                Assert.Null(PackageReaderWriter.GetStreamFromPackage(package, false, "Raster", "Fine.src"));
             }
         }
 
@@ -53,6 +57,9 @@ namespace Robotics.Tests
                     Assert.Equal("probe", read.Name);
                     Assert.Equal(7, read.Count);
                 }
+                var other = temp.File("version");
+                SerializerHelper<Version>.Serialize(other, new Version(1, 2), true);
+                Assert.Throws<SerializationException>(() => SerializerHelper<Sample>.DeSerialize(other, EDeserializeErrorAction.ThrowException, true));
             }
         }
 
@@ -72,6 +79,9 @@ namespace Robotics.Tests
                 Assert.Equal(7, SerializerHelper<Sample>.DeSerializeAndValidate(xml, xsd, EDeserializeErrorAction.ThrowException).Count);
                 File.WriteAllText(xsd, File.ReadAllText(xsd).Replace("xs:int", "xs:date"));
                 Assert.Null(SerializerHelper<Sample>.DeSerializeAndValidate(xml, xsd, EDeserializeErrorAction.ThrowException));
+                File.WriteAllText(xsd, File.ReadAllText(xsd).Replace("xs:date", "xs:string"));
+                File.WriteAllText(xml, File.ReadAllText(xml).Replace(">7<", ">seven<"));
+                Assert.ThrowsAny<InvalidOperationException>(() => SerializerHelper<Sample>.DeSerializeAndValidate(xml, xsd, EDeserializeErrorAction.ThrowException));
             }
         }
 

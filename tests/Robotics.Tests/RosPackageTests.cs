@@ -15,7 +15,6 @@ namespace Robotics.Tests
                 File.WriteAllText(source, "LIN {X 1.0, Y 2.0}");
                 using (var ros = new NewROS(temp.File("project.ross")))
                 {
-                    // Writes first: a part read by PackageReaderWriter.GetStreamFromPackage keeps the package open for reading.
                     ros.Comment.WriteContentAsString("Blade 7, second pass");
                     ros.FineRaster.SaveFileToPackage(source);
                     ros.RasterCharacteristics.SaveObject(new Sample { Name = "fine", Count = 12 });
