@@ -17,7 +17,6 @@ namespace Robotics.Tests
                 a1560.Connect("127.0.0.1");
                 try
                 {
-                    a1560.Stop(); // the API starts out as running
                     test(device, a1560);
                 }
                 finally
@@ -115,7 +114,7 @@ namespace Robotics.Tests
                 }
                 a1560.TriggeringIntervalUs = 2500;
                 a1560.TriggeringMode = (int)TriggeringModeType.Timed;
-                Assert.Equal(new[] { 1, 2500 }, new[] { device.Parameters["IS_SLAVE"], device.Parameters["MEAS_INTERVAL_US"] });
+                Assert.Equal(new[] { 1, 0, 2500 }, new[] { device.Parameters["IS_SLAVE"], device.Parameters["SYNC_SOURCE"], device.Parameters["MEAS_INTERVAL_US"] });
                 a1560.TriggeringIntervalUs = 3000;
                 Assert.Equal(3000, device.Parameters["MEAS_INTERVAL_US"]);
 
@@ -183,6 +182,8 @@ namespace Robotics.Tests
                 Assert.Equal(A1560.tgcPointsCount, device.TgcCurve.Length);
                 Assert.Equal(A1560.tgc0DbValue, device.TgcCurve[0]);
                 Assert.Equal(A1560.tgc0VoltsValue, device.TgcCurve[10 * 100]);
+                Assert.Equal((A1560.tgc0DbValue + A1560.tgc0VoltsValue) / 2, device.TgcCurve[5 * 100]);
+                Assert.Equal(A1560.tgc0VoltsValue, device.TgcCurve[A1560.tgcPointsCount - 1]);
                 Assert.Equal(1024, device.Parameters["ASCAN_SAMPLES"]);
                 Assert.Throws<ArgumentOutOfRangeException>(() => a1560.TgcCurve = new[] { new TgcPoint { OffsetUs = 2000 } });
                 Assert.Throws<ArgumentOutOfRangeException>(() => a1560.TgcCurve = new[] { new TgcPoint { GainDb = 41 } });

@@ -334,7 +334,7 @@ namespace A1560APICOM
         /// Next fields are copies of the acquisition device parameters
         /// </summary>
         // ReSharper disable once InconsistentNaming
-        private bool _running = true;
+        private bool _running;
         private TriggeringModeType _mode;
         private int _pulseFrequencyKhz;
         private int _samplingFrequencyMhz;
@@ -544,6 +544,7 @@ namespace A1560APICOM
                         break;
                     case TriggeringModeType.Timed:
                         _a1560.IsSlave.Write(1);
+                        _a1560.SynchronizationSource.Write(0);
                         if (TriggeringIntervalUs >= 100)
                             _a1560.MeasuringIntervalUs.Write(TriggeringIntervalUs);
                         break;
@@ -875,8 +876,17 @@ namespace A1560APICOM
                 interpolationCache[arrayIndex] = intVal;
             }
 
+            // linear between the points, the first point's value before it and the last one's after it
+            int lastIndex = -1, lastValue = 0;
             foreach (var kvp in interpolationCache)
-                rawCurve[kvp.Key] = kvp.Value;
+            {
+                for (var i = lastIndex + 1; i <= kvp.Key; i++)
+                    rawCurve[i] = lastIndex < 0 ? kvp.Value : lastValue + (kvp.Value - lastValue) * (i - lastIndex) / (kvp.Key - lastIndex);
+                lastIndex = kvp.Key;
+                lastValue = kvp.Value;
+            }
+            for (var i = lastIndex + 1; i < tgcPointsCount; i++)
+                rawCurve[i] = lastValue;
 
             return rawCurve;
         }
@@ -895,9 +905,15 @@ namespace A1560APICOM
                 var srcLen = _a1560.AscanSamples.Read();
 
                 _a1560.AscanSamples.Write(tgcPointsCount);
-                _a1560.UploadTgc(_tgcRawCurve);
-                Thread.Sleep(1000);
-                _a1560.AscanSamples.Write(srcLen);
+                try
+                {
+                    _a1560.UploadTgc(_tgcRawCurve);
+                    Thread.Sleep(1000);
+                }
+                finally
+                {
+                    _a1560.AscanSamples.Write(srcLen);
+                }
             }
         }
 
