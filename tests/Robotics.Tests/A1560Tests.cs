@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using A1560APICOM;
+using AcousticInspectionDataTypes;
 using DeviceStandIns;
 using Xunit;
 
@@ -171,6 +172,11 @@ namespace Robotics.Tests
                 a1560.Start();
                 Assert.True(Ports.WaitFor(() => { lock (received) return received.Any(d => d.Id == 3 && d.Vector.Length == 128 && d.Vector.Max(v => Math.Abs((int)v)) == 1000); }));
             });
+
+            // a frame cut short: an invalid vector of the samples that came
+            var cut = new A1560V01AcousticInspectionVector(new byte[A1560V01AcousticInspectionVector.CalcVectorBytesCount(4) - 3], 4);
+            Assert.False(cut.IsValid);
+            Assert.Equal(2, cut.Count);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace AcousticInspectionDataTypes
                         , System.BitConverter.ToInt32(bytes, CtpOffset + 4 * 2)
                     };
             }
-            for (uint i = 0; i < actualVectorLength; i++)
+            for (uint i = 0; i < actualVectorLength && VectorOffset + 2 * i + 1 < bytes.Length; i++)
             {
                 var j = 2*i;
                 this.Add((short)(bytes[VectorOffset + j] + bytes[VectorOffset + j + 1] * 0x100));
