@@ -45,6 +45,7 @@ namespace Robotics.Tests
             Assert.Equal(1000, clone.maxValue);
             Assert.Equal(new[] { 0f, 100f }, clone.table.Keys);
             Assert.Equal(Color.FromArgb(210, 220, 230), clone.table[100]);
+            Assert.Equal("GrayScale", ColorTable.GrayScale.Clone().ToString());
         }
     }
 }

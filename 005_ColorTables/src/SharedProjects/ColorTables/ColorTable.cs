@@ -165,6 +165,7 @@ namespace ColorTables
             ColorTable retVal = new ColorTable();
             retVal.maxValue = this.maxValue;
             retVal.minValue = this.minValue;
+            retVal.Name = this.Name;
             Dictionary<float, Color> countTable = new Dictionary<float, Color>();
             foreach (KeyValuePair<float, Color> item in table)
             {
