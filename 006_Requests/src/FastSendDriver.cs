@@ -150,7 +150,8 @@ namespace FastSendDriver
             var evt = CreateOrGet(ptype.ResponseFunctionCode);
             if (ptype.ResponseFunctionCode != null)
             {
-                evt.WaitOne(time_ms);
+                if (!evt.WaitOne(time_ms))
+                    throw new TimeoutException(String.Format("FSDClient: no answer to {0} within {1} ms", ptype, time_ms));
             }
         }
 
@@ -187,7 +188,8 @@ namespace FastSendDriver
             try
             {
                 UdpClient u = (UdpClient)ar.AsyncState;
-                Byte[] receiveBytes = u.EndReceive(ar, ref _LocalEP);
+                IPEndPoint remoteEP = null;
+                Byte[] receiveBytes = u.EndReceive(ar, ref remoteEP);
                 RiseOnReceived(receiveBytes);
                 if (u != null)
                 {
@@ -201,6 +203,9 @@ namespace FastSendDriver
             {
                 Trace.TraceError(ex.ToString());
                 RiseOnException(ex);
+                UdpClient u = (UdpClient)ar.AsyncState;
+                if (u.Client != null)
+                    u.BeginReceive(new AsyncCallback(Receive), u);
             }
         }
 
@@ -228,6 +233,8 @@ namespace FastSendDriver
 
         void SendCommand(RequestCommandBase cmd)
         {
+            if (cmd.FunctionCode.ResponseFunctionCode != null)
+                CreateOrGet(cmd.FunctionCode.ResponseFunctionCode).Reset(); // an answer that came too late to an earlier request is not this one's
             Byte[] bytes = cmd.GetDatagram();
             _Client.Send(bytes, bytes.Length);
         }
@@ -289,6 +296,7 @@ namespace FastSendDriver
             {
                 Unregister();
                 _Client.Close();
+                _Client = null;
             }
             catch (Exception ex)
             {

@@ -25,6 +25,8 @@ namespace Robotics.Tests
                     client.OnScanStarted += t => started = t;
                     client.OnScanStopped += t => stopped = t;
                     client.OnPositionDataReceived += positions.Add;
+                    var fail = true; // a handler that throws once: the client goes on receiving
+                    client.OnReceived += d => { if (fail) { fail = false; throw new InvalidOperationException("handler"); } };
 
                     Assert.Equal("5.2:17", client.Version);
                     Assert.Equal(1, fsd.ClientCount);
@@ -34,8 +36,10 @@ namespace Robotics.Tests
                     Assert.Same(FSDMode.PGM, client.Mode);
                     client.RasterSize = 2500;
                     Assert.Equal(2500, client.RasterSize);
-                    client.AdjustmentFactor = -200;
-                    Assert.Equal(-200, client.AdjustmentFactor);
+                    client.AdjustmentFactor = 200;
+                    Assert.Equal(200, client.AdjustmentFactor);
+                    client.Connect(); // reconnects on the same local port
+                    client.Register();
 
                     client.ScanOn();
                     Assert.Equal(client.ScanOnTimestamp, started);
@@ -50,6 +54,9 @@ namespace Robotics.Tests
                     Assert.True(stopped >= started + 60);
                     Assert.Equal(stopped, client.ScanOffTimestamp);
                     Assert.False(client.PositionData.IOS.IsScanActive);
+                    client.Unregister();
+                    Assert.Throws<TimeoutException>(() => client.Version);
+                    client.Disconnect(); // and once more when disposed
                 }
                 Assert.True(Ports.WaitFor(() => fsd.ClientCount == 0));
             }
@@ -63,7 +70,7 @@ namespace Robotics.Tests
                 new HelloRequest(), new StopRequest(), new VersionRequest(), new ScanOnRequest(), new ScanOffRequest(), new SyncRequest(),
                 new PositionDataRequest(), new OriginRequest(), new SamplingRateGetRequest(), new ModeGetRequest(), new RasterSizeGetRequest(),
                 new AdjustmentGetRequest(), new SamplingRateSetRequest(FSDRate.Rate_12ms), new ModeSetRequest(FSDMode.PGM),
-                new RasterSizeSetRequest(2500), new AdjustmentSetRequest(-200),
+                new RasterSizeSetRequest(2500), new AdjustmentSetRequest(200),
             };
             foreach (var request in requests)
             {
@@ -71,7 +78,7 @@ namespace Robotics.Tests
                 Assert.Equal(request.FunctionCode.Name, Encoding.ASCII.GetString(datagram, 0, 4));
                 Assert.Equal(datagram.Length - 8, BitConverter.ToInt32(datagram, 4));
             }
-            Assert.Equal(new[] { 12, 1, 2500, -200 }, requests.Skip(12).Select(r => BitConverter.ToInt32(r.GetDatagram(), 8)));
+            Assert.Equal(new[] { 12, 1, 2500, 200 }, requests.Skip(12).Select(r => BitConverter.ToInt32(r.GetDatagram(), 8)));
             Assert.Equal(8, new SyncRequest().GetDatagram().Length);
         }
 
@@ -81,6 +88,8 @@ namespace Robotics.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => new SamplingRateSetRequest(null));
             Assert.Throws<ArgumentOutOfRangeException>(() => new RasterSizeSetRequest(0));
             Assert.Throws<ArgumentOutOfRangeException>(() => new ModeSetRequest(null));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new AdjustmentSetRequest(-200));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new AdjustmentSetRequest(5001));
         }
 
         public static byte[] Answer(string name, params int[] values)

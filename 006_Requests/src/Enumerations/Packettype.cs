@@ -19,6 +19,7 @@ namespace FastSendDriver.Enumerations
                 if (Packettype._ResponseDict == null)
                     Packettype._ResponseDict = new Dictionary<Packettype, Packettype>
                     {
+                        { Packettype.HELO, Packettype.VERS},
                         { Packettype.RSCR, Packettype.ISCR},
                         { Packettype.SSCR, Packettype.ISCR},
                         { Packettype.RMOD, Packettype.IMOD},

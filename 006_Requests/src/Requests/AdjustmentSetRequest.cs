@@ -66,7 +66,7 @@ namespace FastSendDriver.Requests
 
         protected override bool IsValid()
         {
-            return this.AdjustmentFactor >= 0 || this.AdjustmentFactor <= 5000;
+            return this.AdjustmentFactor >= 0 && this.AdjustmentFactor <= 5000;
         }
     }
 }
