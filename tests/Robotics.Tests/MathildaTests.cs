@@ -52,6 +52,9 @@ namespace Robotics.Tests
             processor.DataOut += data => result = data;
             processor.OnDataIn(new AcousticInspectionData { Vector(3, 2, 400, -80) });
             Assert.Equal(new short[] { 100, -20 }, result[0]);
+            curve[1][2] = 0; // no correction where the curve is zero
+            processor.OnDataIn(new AcousticInspectionData { Vector(3, 2, 400, -80) });
+            Assert.Equal(new short[] { 400, -80 }, result[0]);
         }
 
         [Fact]
@@ -74,6 +77,23 @@ namespace Robotics.Tests
 
             Assert.Equal(50, ProcessingController.MaxAmplitudeValue(Vector(0, 0, 100, -50, 20, 300), 1, 2));
             Assert.Equal(new short[] { 120, 60 }, ProcessingController.CalculateDscan(stored).Single().Take(2));
+
+            // even lines only, equal amplitudes at a point: their average; a point not calibrated is left as it is
+            var evenOnly = new CorrectionCurve(new AcousticInspectionData { Vector(0, 1, 45), Vector(2, 1, -45), Vector(4, 1, 45) });
+            Assert.Equal(new short[] { 45 }, evenOnly.Data.Select(v => v[0]));
+            var uncalibrated = Vector(2, 7, 30);
+            evenOnly.Correct(uncalibrated);
+            Assert.Equal(new short[] { 30 }, uncalibrated);
+        }
+
+        [Fact]
+        public void TgcArrayStartsAtTheCurveStartAgainstOneFixedGain()
+        {
+            // 5 dB base, +0 then +30 dB from 2 mm (10 samples a mm), a point every 10 samples
+            var helper = new A1560VD.TGCHelper();
+            var tgc = helper.GetTgcArrayForA1560(new[] { 0f, 30f }, 2, 1000, 10, 10, 5, 50);
+            Assert.Equal(new[] { 13396, 13396, 3004, 13396 }, new[] { 10, 25, 35, 45 }.Select(i => tgc[i]));
+            Assert.Equal(0, helper.BaseGain);
         }
 
         [Fact]
@@ -140,7 +160,12 @@ namespace Robotics.Tests
                 controller.Reset();
                 controller.Disable();
                 Assert.DoesNotContain("QEI", board.Running);
-                controller.Dispose();
+
+                controller.Disconnect(); // the keep-alive connects again
+                Assert.True(Ports.WaitFor(() => controller.Connected && changes == 4));
+                controller.Dispose(); // and stops
+                System.Threading.Thread.Sleep(1200);
+                Assert.Equal(4, changes);
             }
         }
 

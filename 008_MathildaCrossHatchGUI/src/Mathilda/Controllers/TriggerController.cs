@@ -86,6 +86,9 @@ namespace MathildaCrossHatchGUI.Controllers
                 }
 
                 _trg0314Wrapper?.Disconnect();
+                _trg0314Wrapper.IP = Ip;
+                _trg0314Wrapper.CommandPort = CommandPort;
+                _trg0314Wrapper.DataPort = DataPort;
                 _trg0314Wrapper?.Connect();
             }
             catch (Exception)
@@ -115,6 +118,7 @@ namespace MathildaCrossHatchGUI.Controllers
         {
             _trg0314Wrapper?.Disconnect();
             _trg0314Wrapper?.Dispose();
+            _trg0314Wrapper = null;
         }
 
         /// <summary>
@@ -275,7 +279,7 @@ namespace MathildaCrossHatchGUI.Controllers
         /// <summary>
         /// Уничтожение контроллера.
         /// </summary>
-        public void Dispose() { _trg0314Wrapper?.Dispose(); }
+        public void Dispose() { _keepAliveTimer?.Dispose(); _trg0314Wrapper?.Dispose(); }
 
     }
 }

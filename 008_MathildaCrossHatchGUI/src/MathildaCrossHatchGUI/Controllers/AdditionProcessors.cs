@@ -130,6 +130,7 @@ namespace MathildaCrossHatchGUI.Controllers
                 var z = i.Ctp?[1] ?? 0;
 
                 short correction_value = CorrectionCurve?[1]?[z] ?? 1;
+                if (correction_value == 0) continue; // no correction at this point
                 for (int j = 0; j < i.Count; j++)
                 {
                     i[j] = (short)(i[j] / correction_value);

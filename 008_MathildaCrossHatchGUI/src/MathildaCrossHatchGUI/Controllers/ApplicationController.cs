@@ -135,6 +135,7 @@ namespace MathildaCrossHatchGUI.Controllers
             _storageController?.Dispose();
             _collectedDataPostProcessor?.Dispose();
             _visualizationPreProcessor?.Dispose();
+            _visualizationProcessor?.Dispose();
 
         }
 
@@ -239,7 +240,8 @@ namespace MathildaCrossHatchGUI.Controllers
                         break;
                     case VisualizationType.CORRECTION:
                         SetVisualizationProcessor(new IgnoringAcousticInspectionDataProcessor());
-                        _mainViewController.OnReceived(_correctionCurve.Data);
+                        if (_correctionCurve != null)
+                            _mainViewController.OnReceived(_correctionCurve.Data);
                         break;
                     case VisualizationType.H_T_PLOT:
                         SetVisualizationProcessor(new GateAmplitudeFilteringProcessor() { GateStart = (int)_gateStart, GateEnd = (int)_gateEnd });

@@ -180,7 +180,7 @@ namespace MathildaCrossHatchGUI.Controllers
             foreach (AcousticInspectionVector vector in data)
             {
                 _averageCount++;
-                _averageHplotValue = (_averageHplotValue * (_averageCount - 1) / _averageCount) + vector[0] / _averageCount;
+                _averageHplotValue = (_averageHplotValue * (_averageCount - 1) + vector[0]) / _averageCount;
             }
 
             if (_ascanUpdateStopwatch == null || _ascanUpdateStopwatch.ElapsedMilliseconds >= HPlotRefreshPeriodMilliseconds)

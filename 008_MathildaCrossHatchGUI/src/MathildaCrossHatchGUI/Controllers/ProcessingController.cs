@@ -21,8 +21,8 @@ namespace MathildaCrossHatchGUI.Controllers
         public static int MaxAmplitudeValue(AcousticInspectionVector Ascan, int GateStart, int GateEnd)
         {
             List<short> range = Ascan.GetRange(GateStart, GateEnd - GateStart + 1);
-            short m = Math.Abs(range.Max());
-            short mm = Math.Abs(range.Min());
+            int m = Math.Abs((int)range.Max());
+            int mm = Math.Abs((int)range.Min());
             return (m > mm) ? m : mm;
         }
 
@@ -41,7 +41,7 @@ namespace MathildaCrossHatchGUI.Controllers
             AcousticInspectionVector result =new A1560V01AcousticInspectionVector();
             foreach (var vector in aScans)
             {
-                result.Add((short)(vector.Max() - vector.Min()));
+                result.Add((short)Math.Min(short.MaxValue, vector.Max() - vector.Min()));
             }
             AcousticInspectionData data = new AcousticInspectionData(1);
             data.Add(result);
@@ -73,8 +73,8 @@ namespace MathildaCrossHatchGUI.Controllers
                     if (counts_type.ContainsKey(cscan_pt))
                     {
                         counts_type[cscan_pt] += 1;
-                        ascan_type[cscan_pt] = ascan_type[cscan_pt]*(counts_type[cscan_pt]-1)/counts_type[cscan_pt] + 
-                                                amp_value/counts_type[cscan_pt];
+                        ascan_type[cscan_pt] = (ascan_type[cscan_pt]*(counts_type[cscan_pt]-1) + 
+                                                amp_value)/counts_type[cscan_pt];
                     }
                     else
                     {
@@ -84,8 +84,8 @@ namespace MathildaCrossHatchGUI.Controllers
                 }
             }
 
-            even_level = even.Aggregate((l, r) => l.Value > r.Value ? l : r).Value;
-            odd_level = odd.Aggregate((l, r) => l.Value > r.Value ? l : r).Value;
+            even_level = even.Count == 0 ? 0 : even.Aggregate((l, r) => l.Value > r.Value ? l : r).Value;
+            odd_level = odd.Count == 0 ? 0 : odd.Aggregate((l, r) => l.Value > r.Value ? l : r).Value;
         }
 
         /// <summary>
@@ -110,12 +110,14 @@ namespace MathildaCrossHatchGUI.Controllers
             
             var ascan_type = (ascan_no % 2 == 0) ? even : odd;
             int level = (ascan_no % 2 == 0) ? even_level : odd_level;
+            if (!ascan_type.ContainsKey(cscan_pt) || ascan_type[cscan_pt] == 0)
+                return; // no calibration at this point: left as it is
             for (int i = 0; i < vector.Count; ++i)
             {
                 int t1 = vector[i]*level;
                 int t2 = ascan_type[cscan_pt];
                 int correctedValue = t1/t2;
-                vector[i] = (short) correctedValue;
+                vector[i] = (short) Math.Max(short.MinValue, Math.Min(short.MaxValue, correctedValue));
             }
         }
 

@@ -277,6 +277,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 OnPropertyChanged(nameof(PlotXLabelFormatter));
                 OnPropertyChanged(nameof(PlotYLabelFormatter));
                 OnPropertyChanged(nameof(MaxEnvelopeText));
+                OnPropertyChanged(nameof(MaxPointText));
             }
         }
 

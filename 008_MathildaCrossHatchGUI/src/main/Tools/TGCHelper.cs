@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+
 namespace A1560VD
 {
     class TGCHelper
@@ -21,23 +24,26 @@ namespace A1560VD
                 return null;
             }
 
-            int tgcStart = (int)(tgcStartmm / mmToSamples);
+            int tgcStart = (int)(tgcStartmm * mmToSamples);
             int tgcInterval = (int)(tgcPointsInterval_ns / 1000f * sampleRate);
             int[] tgcArray = new int[ascanSamplesCount];
 
             var gc = new GainCorrector();
+            // one fixed gain for the whole A-scan, the one of its lowest gain: the fine gains are set against it
+            gc.SetGainDb(baseGain + Math.Min(0, tgcPoints.Min()));
+            int fixedGain = gc.FixedGain;
 
             for (int i = 0; i < ascanSamplesCount; i++)
             {
                 int tgcPointNum = (i - tgcStart) / tgcInterval;
 
-                if (tgcPointNum >= 0 && tgcPointNum < tgcPoints.Length)
+                if (i >= tgcStart && tgcPointNum >= 0 && tgcPointNum < tgcPoints.Length)
                 {
-                    gc.SetGainDb(baseGain + tgcPoints[tgcPointNum]);
+                    gc.SetGainDb(baseGain + tgcPoints[tgcPointNum], fixedGain);
                 }
                 else
                 {
-                    gc.SetGainDb(baseGain);
+                    gc.SetGainDb(baseGain, fixedGain);
                 }
 
                 tgcArray[i] = gc.FineGain;
@@ -59,9 +65,9 @@ namespace A1560VD
         public int FixedGain { get; private set; }
         public int FineGain { get; private set; }
 
-        public void SetGainDb(float gainDb)
+        public void SetGainDb(float gainDb, int? fixedGain = null)
         {
-            this.FixedGain = GetFixedGain(gainDb);
+            this.FixedGain = fixedGain ?? GetFixedGain(gainDb);
 
             float gainAdc = gainDb - FixedGain;
 

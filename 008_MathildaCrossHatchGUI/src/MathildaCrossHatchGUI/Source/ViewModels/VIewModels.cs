@@ -288,13 +288,7 @@ namespace MathildaCrossHatchGUI.ViewModels
             get { return (Convert.ToDouble(_a1560.BurstLengthNumber)) / 2.0; }
             set
             {
-                try
-                {
-                    _a1560.BurstLengthNumber = (Convert.ToInt32(value * 2));
-                }
-                catch (Exception e)
-                {
-                }
+                TrySetParam("NumberOfPeriods", () => _a1560.BurstLengthNumber = (Convert.ToInt32(value * 2)));
             }
         }
 
@@ -1059,6 +1053,7 @@ namespace MathildaCrossHatchGUI.ViewModels
 
         public override void Dispose()
         {
+            refreshStatsTimer?.Dispose();
         }
 
         protected virtual void OnViewInput()
