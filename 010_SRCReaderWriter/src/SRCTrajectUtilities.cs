@@ -840,6 +840,7 @@ namespace SRCReaderWriter
                 this._FramesRaster = value;
                 this._PlainFramesRaster = null;
                 this._RasterDimensions = null;
+                this._OrientedPoints = null;
             }
         }
 
@@ -925,6 +926,8 @@ namespace SRCReaderWriter.Writer
                     }
                     scanLine = reverted;
                 }
+                if ( scanLine.Count == 0 )
+                    continue;
                 int index = 0;
                 if ( isFirstStep )
                 {

@@ -65,6 +65,7 @@ END
             Assert.Equal(7, container.ToolIndex);
 
             Assert.Equal(new[] { 20f, 10f, 0f }, Xs(Read(MeanderProgram, false).ReadRasterList()[1]));
+            Assert.Empty(new SrcReader().ReadRaster()); // no file yet: an empty raster
         }
 
         [Fact]

@@ -139,6 +139,8 @@ namespace SRCReaderWriter.Reader
 		/// <returns></returns>
 		private OrientedPoint[,] ConvertToRaster(List<List<OrientedPoint>> rasterIn)
 		{
+			if (rasterIn == null || rasterIn.Count == 0)
+				return new OrientedPoint[0, 0];
 			// We'll also need the minimum number of points for each row in raster
 			var minColumns = rasterIn.Min(line => (line == null) ? 0 : line.Count);
 			// We need maximum amount of lines to coerce the rectangle raster
