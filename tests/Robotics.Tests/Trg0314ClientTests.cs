@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using DeviceStandIns;
 using FastSendDriver.Enumerations;
 using FastSendDriver.Requests;
 using Trg0314;
+using Trg0314.Communication;
 using Xunit;
 
 namespace Robotics.Tests
@@ -32,8 +36,64 @@ namespace Robotics.Tests
                 Assert.True(client.Connected);
                 client.Disconnect();
                 Assert.False(client.Connected);
+
+                // a connect that failed, then one that succeeds: each answer is taken once
+                client = new Trg0314Client { IP = "127.0.0.1", CommandPort = board.CommandPort, DataPort = Ports.Free() };
+                Assert.ThrowsAny<SocketException>(() => client.Connect());
+                client.DataPort = board.DataPort;
+                client.Connect();
+                int answers = 0;
+                client.OnCommandAnswerReceived += m => answers++;
+                client.CtpPrr = 100;
+                System.Threading.Thread.Sleep(50);
+                Assert.Equal(1, answers);
+                client.Disconnect();
             }
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void CommanderAndDataListenerKeepToTheirAnswersAndPackets()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+
+            // a line that came while no command waited is not the answer to the next command
+            using (var commander = new Commander("127.0.0.1", ((IPEndPoint)device.LocalEndpoint).Port))
+            {
+                commander.Connect();
+                using (var connection = device.AcceptTcpClient())
+                {
+                    var stream = connection.GetStream();
+                    Action<string> answer = line => stream.Write(Encoding.ASCII.GetBytes(line), 0, line.Length);
+                    int lines = 0;
+                    commander.OnPacketReceived += m => lines++;
+                    answer("OK CTP.PRR 100\r\n");
+                    Assert.True(Ports.WaitFor(() => lines == 1));
+                    var reply = System.Threading.Tasks.Task.Run(() => commander.SendReceive("CTP.DELAY\r\n"));
+                    Assert.Equal("CTP.DELAY", new StreamReader(stream).ReadLine());
+                    answer("OK CTP.DELAY 7\r\n");
+                    Assert.StartsWith("OK CTP.DELAY 7", reply.Result);
+                }
+            }
+
+            // a handler that throws does not stop the packets; a part of a packet left does not hold up Disconnect
+            var listener = new DataListener();
+            var errors = new List<Exception>();
+            var packets = new List<ulong>();
+            listener.OnError += errors.Add;
+            listener.OnPacketReceived += p => { packets.Add(p.Ctp_packet_id); if (packets.Count == 1) throw new InvalidOperationException("handler"); };
+            listener.Connect("127.0.0.1", ((IPEndPoint)device.LocalEndpoint).Port);
+            using (var connection = device.AcceptTcpClient())
+            {
+                var bytes = new[] { 5ul, 6ul }.SelectMany(id => new Trg0314DataMessage(1, 0, 0, id, 0, 0, 0, 0, 0, 0).GetPacketAsBytes()).Concat(new byte[20]).ToArray();
+                connection.GetStream().Write(bytes, 0, bytes.Length);
+                Assert.True(Ports.WaitFor(() => packets.Count == 2));
+                Assert.Equal(new ulong[] { 5, 6 }, packets);
+                Assert.IsType<InvalidOperationException>(errors.Single());
+                Assert.True(System.Threading.Tasks.Task.Run(() => listener.Disconnect()).Wait(5000)); // with the part of a packet still queued
+            }
+            device.Stop();
         }
 
         [Fact]

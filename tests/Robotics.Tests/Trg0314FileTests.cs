@@ -26,6 +26,8 @@ namespace Robotics.Tests
                 Assert.Equal(1, tester.Stat[0]);
                 Assert.Equal(1, tester.TestPosition(new CoordPlus { X = 11.5f, Y = 2, Z = 3, A = 4, B = 5, C = 6 }));
                 Assert.Equal(2, tester._CurPos);
+                tester.LoadPositions(temp.File("missing.txt"));
+                Assert.False(tester.LoadedPositions());
             }
         }
 

@@ -98,6 +98,11 @@ namespace Robotics.Tests
             Assert.Null(queue.Dequeue(8));
             Assert.Equal(new byte[] { 5, 6, 7, 8, 9, 10, 11 }, queue.Dequeue(7));
             Assert.True(queue.IsEmpty());
+
+            Assert.Throws<StackOverflowException>(() => new CircularQueue<byte>(8, 1).Enqueue(new byte[8]));
+            queue = new CircularQueue<byte>(8, 1);
+            queue.Enqueue(new byte[7]);
+            Assert.True(queue.IsFull());
         }
     }
 }

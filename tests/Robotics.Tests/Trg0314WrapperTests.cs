@@ -35,6 +35,10 @@ namespace Robotics.Tests
                 wrapper.Connect();
                 Assert.True(wrapper.Trg0314Client.Connected);
                 Assert.True(wrapper.Trg0314Client.IsReachable());
+                var errors = new List<string>();
+                wrapper.ErrorOccured += errors.Add;
+                wrapper.Trg0314Client.QeiSkipPoints = 4; // the emulator answers CTP commands only
+                Assert.Contains(errors, e => e.Contains("no answer to QEI.SKIP_POINTS"));
 
                 Assert.Throws<IndexOutOfRangeException>(() => wrapper.RasterMultiplicity = 0);
                 wrapper.RasterMultiplicity = 2;

@@ -46,6 +46,7 @@ namespace Trg0314.Communication
             try
             {
                 Console.Write("DataListener: Connect");
+                _Listener?.Close();
                 _Listener = new TcpClient();
                 _Listener.Connect(IP, port);
 
@@ -62,6 +63,7 @@ namespace Trg0314.Communication
             {
                 Trace.TraceError(string.Format($"DataListener: Exception after starting listening: {ex}"));
                 RiseOnError(ex);
+                _Listener.Close();
                 throw;
             }
             Connected = true;
@@ -74,6 +76,8 @@ namespace Trg0314.Communication
                 if (_stream.CanRead)
                 {
                     int byteCount = _stream.EndRead(ar);
+                    if (byteCount == 0)
+                        return; // the device closed the connection
                     byte[] buffer = new byte[byteCount];
 
                     Buffer.BlockCopy(_Buffer, 0, buffer, 0, byteCount);
@@ -117,19 +121,28 @@ namespace Trg0314.Communication
             {
                 _QueueBW.CancelAsync();
                 _QueueBW.DoWork -= _QueueBW_DoWork;
+                _QueueWaitHandler.Set();
             }
         }
         protected virtual void _QueueBW_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
-                while (!_QueueBW.CancellationPending || !_Queue.IsEmpty())
+                while (!_QueueBW.CancellationPending || _Queue.CanDequeue(_PacketSize)) // a part of a packet is not waited for
                 {
                     _QueueWaitHandler.WaitOne();
                     byte[] packetBuffer = null;
                     while ((packetBuffer = _Queue.Dequeue(_PacketSize)) != null)
                     {
-                        RiseOnPacketReceived(new Trg0314DataMessage(packetBuffer));
+                        try
+                        {
+                            RiseOnPacketReceived(new Trg0314DataMessage(packetBuffer));
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceWarning(ex.ToString());
+                            RiseOnError(ex);
+                        }
                     }
                 }
             }

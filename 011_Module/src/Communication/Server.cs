@@ -133,6 +133,8 @@ namespace Trg0314.Communication
                 if (_stream.CanRead)
                 {
                     int byteCount = _stream.EndRead(ar);
+                    if (byteCount == 0)
+                        return; // the device closed the connection
                     byte[] buffer = new byte[byteCount];
                     Buffer.BlockCopy(_Buffer, 0, buffer, 0, byteCount);
 
@@ -189,8 +191,10 @@ namespace Trg0314.Communication
         public string SendReceive(string cmd)
         {
             byte[] b = Encoding.ASCII.GetBytes(cmd);
+            _WaitOKMessage.Reset(); // a line that came before is not this command's answer
             Send(b);
-            _WaitOKMessage.WaitOne();
+            if (!_WaitOKMessage.WaitOne(_ReceiveTimeout))
+                throw new TimeoutException(string.Format("Commander: no answer to {0} within {1} ms", cmd, _ReceiveTimeout));
 
             return _LastOkMessage;
         }

@@ -135,6 +135,7 @@ namespace Trg0314
             {
                 Trg0314Client.IP = "127.0.0.1";
                 _StartEmulator();
+                InitSelectionAlgorithm(); // with the emulator's jitter distance
             }
             Trace.TraceInformation("TRG0314Wrapper: connecting");
             Trg0314Client?.Connect();
@@ -483,6 +484,8 @@ namespace Trg0314
         public void Start()
         {
             Trace.TraceInformation("TRG0314Wrapper: starting");
+            if (_AutomaticModeFSD && _IsAutomaticMode && _AutomaticModeCTP)
+                throw new NotSupportedException("TRG0314Wrapper: CTP and FSD cannot be started together, only one of this module can be started");
             if (!Trg0314Client.Connected)
                 Connect();
 
@@ -493,8 +496,6 @@ namespace Trg0314
             }
             if (_AutomaticModeFSD && _IsAutomaticMode)
             {
-                if (_AutomaticModeCTP)
-                    throw new NotSupportedException("TRG0314Wrapper: CTP and FSD cannot be started together, only one of this module can be started");
                 Trg0314Client.FsdCommand(new HelloRequest());
                 Trg0314Client.FsdCommand(new ModeSetRequest(FSDMode.PGM));
                 Trg0314Client.FsdCommand(new AdjustmentSetRequest(Settings.Default.FSDAdjustmentFactor));
@@ -540,7 +541,7 @@ namespace Trg0314
             {
                 if (Trg0314Client != null)
                 {
-                    Trg0314Client.Disconnect();
+                    Disconnect();
                     Trg0314Client.Dispose();
                     Trg0314Client.ErrorOccured -= RiseErrorOccured;
                     Trg0314Client = null;

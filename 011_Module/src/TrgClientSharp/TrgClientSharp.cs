@@ -79,6 +79,8 @@ namespace Trg0314
         public void LoadPositions(string path)
         {
             Positions = LoadFileWithPositions(path);
+            if (Positions == null)
+                return; // not loaded: LoadedPositions() tells
             Marker = new int[Positions.Count];
             Stat = new int[Positions.Count];
         }
@@ -105,15 +107,16 @@ namespace Trg0314
             {
                 List<CoordPlus> cplus = new List<CoordPlus>();
                 string buff;
-                StreamReader sr = new StreamReader(path);
-                while ((buff = sr.ReadLine()) != null)
+                using (StreamReader sr = new StreamReader(path))
                 {
-                    if (buff.StartsWith("LIN"))
+                    while ((buff = sr.ReadLine()) != null)
                     {
-                        cplus.Add(ParseLineWithCoordinates(buff));
+                        if (buff.StartsWith("LIN"))
+                        {
+                            cplus.Add(ParseLineWithCoordinates(buff));
+                        }
                     }
                 }
-                sr.Close();
                 return cplus;
             }
             catch (Exception e)

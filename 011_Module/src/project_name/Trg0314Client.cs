@@ -189,6 +189,8 @@ namespace Trg0314
 
             Trace.TraceInformation("Trg0314Client: connecting");
 
+            _Commander.OnPacketReceived -= _Commander_OnPacketReceived; // still subscribed when a connect before failed
+            _DataListener.OnPacketReceived -= _DataListener_OnPacketReceived;
             _Commander.OnPacketReceived += _Commander_OnPacketReceived;
             _DataListener.OnPacketReceived += _DataListener_OnPacketReceived;
 
@@ -271,6 +273,7 @@ namespace Trg0314
             {
                 Trace.TraceWarning(String.Format("Trg0314Client: the host {0}:{1} is unreachable",
                                                         ip, port));
+                cl.Close();
                 return false;
             } 
             else
@@ -286,6 +289,7 @@ namespace Trg0314
                 catch(Exception ex)
                 {
                     Trace.TraceWarning(String.Format("Trg0314Client: exception by reachability test: {0}", ex));
+                    cl.Close();
                     return false;
                 }
                 Trace.TraceInformation(String.Format("Trg0314Client: the host {0}:{1} is reachable",
@@ -1151,6 +1155,7 @@ namespace Trg0314
 
             if (_Commander != null && _Commander.Connected)
             {
+                CreateOrGet(command.GetComplexCommand_str()).Reset(); // an answer that came too late to an earlier command is not this one's
                 _Commander.Send(command.GetWholeCommand_bytes());
                 WaitOne(command.GetComplexCommand_str(), 500);
             }
@@ -1171,8 +1176,8 @@ namespace Trg0314
         private void WaitOne(string complexCommand, int time_ms = 500)
         {
             AutoResetEvent waitEvent = CreateOrGet(complexCommand);
-            if (complexCommand != null)
-                waitEvent.WaitOne(time_ms);
+            if (complexCommand != null && !waitEvent.WaitOne(time_ms))
+                RiseErrorOccured(string.Format("Trg0314Client: no answer to {0} within {1} ms", complexCommand, time_ms));
         }
 
         private AutoResetEvent CreateOrGet(string complexCommand)

@@ -24,7 +24,7 @@ namespace Trg0314
 
         public int Capacity { get { return _Data.Length; } }
         public bool IsEmpty() { return _Begin == _End; }
-        public bool IsFull() { return (_Begin - _End) == 1; }
+        public bool IsFull() { return (_End + 1) % Capacity == _Begin; }
         public int Used()
         {
             return _Begin <= _End ? _End - _Begin : ((Capacity - _Begin) + _End);
@@ -37,7 +37,7 @@ namespace Trg0314
         public bool CanEnqueue(T[] data)
         {
             return IsFull() == false &&
-              Free() >= data.Length;
+              Free() > data.Length; // one slot stays free: a full queue is not taken for an empty one
         }
         public bool CanDequeue(int count)
         {

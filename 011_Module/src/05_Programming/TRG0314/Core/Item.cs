@@ -133,7 +133,8 @@ namespace Trg0314
                 line = sr.ReadLine();
 
                 TrigerAlgorithm.TriggerPoint point = GetLANDALIAPoint(line);
-
+                if (point == null)
+                    continue; // a wrong line is no point
 
                 if ((lastLineNumber != point.LineNumber) &&
                     (currentList.Count > 0))
@@ -166,7 +167,7 @@ namespace Trg0314
                 System.Diagnostics.Trace.TraceWarning(
                     "wrong line in file: " + line);
 
-                return new TrigerAlgorithm.TriggerPoint();
+                return null;
             }
 
             TrigerAlgorithm.TriggerPoint result = new TrigerAlgorithm.TriggerPoint();
