@@ -69,13 +69,51 @@ namespace Robotics.Tests
                     Assert.Equal(4, followed.Last().Path);
                     send("CTP:STOP");
 
+                    send("CTP.MODE 4"); // repeat: each LANDALIA position goes out as it comes
+                    send("CTP:START");
+                    using (var landalia = new UdpClient())
+                    {
+                        var xml = Encoding.ASCII.GetBytes(new CoordPlus { X = 21.5f, ID = 5L << 32 }.ToLandaliaFormat());
+                        landalia.Send(xml, xml.Length, "127.0.0.1", landaliaPort);
+                    }
+                    Assert.Equal(21.5f, ReadPacket(data).Ctp_x);
+                    Assert.Equal("OK CTP:STOP", send("CTP:STOP"));
+
                     Assert.Equal("TRG0314Emulator: unknown command FOO.BAR", send("FOO.BAR"));
+                    Assert.Equal("OK CTP.PRR 100", send("CTP.PRR 100\r\nFOO.BAR"));
+                    Assert.Equal("TRG0314Emulator: unknown command FOO.BAR", answers.ReadLine());
                 }
                 finally
                 {
                     emulator.StandardInput.Close();
                     Assert.True(emulator.WaitForExit(10000));
                 }
+            }
+        }
+
+        [Fact]
+        public void StreamingEmulatorStopsOnceWhenStoppedOrWhenItsClientGoes()
+        {
+            foreach (var clientGoes in new[] { false, true })
+            {
+                int commandPort = Ports.Free(), dataPort = Ports.Free(), stops = 0;
+                var emulator = new TRG0314Emulator("127.0.0.1", commandPort, dataPort, Ports.Free());
+                emulator.Start();
+                emulator.OnEmulatorStopped += () => stops++;
+                var data = new TcpClient("127.0.0.1", dataPort).GetStream();
+                var command = new TcpClient("127.0.0.1", commandPort).GetStream();
+                data.ReadTimeout = 5000;
+                var start = Encoding.ASCII.GetBytes("CTP.PRR 1000\r\nCTP.WAIT_FOR_LANDALIA 0\r\nCTP:START\r\n");
+                command.Write(start, 0, start.Length);
+                ReadPacket(data);
+
+                if (clientGoes)
+                    data.Close();
+                else
+                    emulator.Stop();
+                Assert.True(Ports.WaitFor(() => stops == 1));
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(1, stops);
             }
         }
     }

@@ -143,6 +143,8 @@ namespace Trg0314
             {
                 NetworkStream ns = (NetworkStream)ar.AsyncState;
                 int l = ns.EndRead(ar);
+                if (l == 0)
+                    return; // the client closed the connection
                 byte[] buffer = new byte[l];
                 Array.Copy(buf, 0, buffer, 0, l);
                 if (DoNeedAnswer)
@@ -190,7 +192,9 @@ namespace Trg0314
             byte[] data = new byte[bytes];
             try
             {
-                Stream.Read(data, 0, bytes);
+                for (int read = 0, count; read < bytes; read += count)
+                    if ((count = Stream.Read(data, read, bytes - read)) == 0)
+                        throw new System.IO.EndOfStreamException("(Server): the connection closed before all bytes came");
             }
             catch (Exception e)
             {

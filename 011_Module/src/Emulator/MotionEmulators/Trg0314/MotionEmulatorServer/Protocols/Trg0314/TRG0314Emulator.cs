@@ -30,6 +30,7 @@ namespace Trg0314
 
         private static readonly object _obj = new object();
         BackgroundWorker BWData;
+        private Thread _WorkerThread;
 
         private static string _CtpDelay = "CTP.DELAY";
         private static string _CtpDebug = "CTP.DEBUG";
@@ -72,7 +73,7 @@ namespace Trg0314
                 if (BWData.IsBusy) 
                     BWData.CancelAsync();
 
-                while (BWData.IsBusy)
+                while (BWData.IsBusy && Thread.CurrentThread != _WorkerThread) // a send of the worker's own that failed stops the emulator on its thread
                     Application.DoEvents();
 
                 BWData.DoWork -= DoWorkData;
@@ -95,6 +96,7 @@ namespace Trg0314
         {
             try
             {
+                _WorkerThread = Thread.CurrentThread;
                 var trg0314Actor = (TRG0314Actor)e.Argument;
                 Trace.TraceInformation("TRG0314Emulator: background worker working");
                 while (!BWData.CancellationPending)
@@ -173,7 +175,7 @@ namespace Trg0314
                             }
 
                         }
-                        else
+                        else if (trg0314Actor.Mode != 4) // repeat: the LANDALIA handler sends each position as it comes
                         {
                             Trace.TraceError("TRG0314Emulator: mode={0} is unknown", Trg0314Actor.Mode);
                             throw new Exception(string.Format("TRG0314Emulator: mode={0} is unknown", Trg0314Actor.Mode));
@@ -185,7 +187,8 @@ namespace Trg0314
             catch (Exception ex)
             {
                 Trace.TraceError("TRG0314Emulator: Exception after do work: {0}", ex.ToString());
-                Task.Factory.StartNew(Stop);
+                if (!BWData.CancellationPending) // else stopping already
+                    Task.Factory.StartNew(Stop);
             }
         }
 
@@ -251,6 +254,7 @@ namespace Trg0314
                 IsLandaliaStartedSending = false;
             }
 
+            BWDataStop(); // the worker ends before the servers it sends on go
             if (ServerCmd != null)
             {
                 ServerCmd.Stop();
@@ -272,8 +276,6 @@ namespace Trg0314
             }
 
             Thread.Sleep(100);
-            BWDataStop();
-            Thread.Sleep(100);
             if (OnEmulatorStopped != null)
                 OnEmulatorStopped();
         }
@@ -292,6 +294,7 @@ namespace Trg0314
             for (var i = 0; i < splitArray.Length - 1; i++)
             {
                 var curStr = splitArray[i];
+                ack = false;
                 Trace.TraceInformation("TRG0314Emulator: processing {0}", curStr);
                 
                 lock (_obj)

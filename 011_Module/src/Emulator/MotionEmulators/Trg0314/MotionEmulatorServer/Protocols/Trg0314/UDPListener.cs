@@ -68,6 +68,8 @@ namespace Trg0314
             catch (Exception e)
             {
                 Trace.TraceError("(UDPListener): Exception after end/begin read: {0}", e);
+                if (_Client.Client != null)
+                    _Client.BeginReceive(Received, null); // go on receiving
                 return;
             }
         }
