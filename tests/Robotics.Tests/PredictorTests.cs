@@ -67,6 +67,15 @@ namespace Robotics.Tests
             Assert.Null(result.Ids[1, 1]);
             // each raster point lies (just under) 4000 us ahead of the LANDALIA point: the id whose delay is the nearest below, 3000 us
             Assert.Equal(new long?[] { 13, 37, 67, 97, null, 145 }, result.Ids.Cast<long?>());
+
+            // a later line longer than the first; finished before any point came: nothing found
+            var raster = SelectionTests.Raster();
+            raster[1].Add(new RasterPoint { ID = (1L << 32) + 3, X = -2, Y = 5, Z = 1 });
+            CommonUtilities.OrientedPointID[,] ids = null;
+            predictor.SetRaster(raster).DataEvent += found => ids = found;
+            predictor.Finish();
+            Assert.Equal(new[] { 2, 4 }, new[] { ids.GetLength(0), ids.GetLength(1) });
+            Assert.All(ids.Cast<CommonUtilities.OrientedPointID>(), Assert.Null);
         }
 
         private class OrientedPointIDs

@@ -67,6 +67,26 @@ namespace Robotics.Tests
             Assert.Equal(0f, recorder.Lines[1][2].dist);
             Assert.Equal(new[] { Range(1, 9), Range(11, 19), Range(21, 25), Range(27, 35), Range(37, 45) }.SelectMany(r => r), recorder.NotUsed);
 
+            // after the last line: another trigger and another Finish add nothing
+            selection.NewTriggerPoint(Point(48, -2, 5, 1));
+            selection.Finish();
+            Assert.Equal(2, recorder.Lines.Count);
+            Assert.Equal(6, recorder.Portions.Count);
+
+            // finished with the triggers far from the raster point: no trigger found for it
+            selection.SetRaster(Raster(), 1);
+            foreach (var x in new[] { -1000, -999, -998 })
+                selection.NewTriggerPoint(Point(1000 + x, x, 0, 0));
+            selection.Finish();
+
+            // three raster points taken at once on lines of three
+            selection.SetRaster(Raster(), 3);
+            recorder.Lines.Clear();
+            foreach (var point in Path().Take(pointCount))
+                selection.NewTriggerPoint(point);
+            selection.Finish();
+            Assert.Equal(2, recorder.Lines.Count);
+
             if (algorithm == typeof(DataDistanceSelection)) // a run-up before line 1, from x = 26: its first raster point goes to a trigger of line 1
             {
                 selection.SetRaster(Raster(), 1);

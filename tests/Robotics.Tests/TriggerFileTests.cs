@@ -41,10 +41,9 @@ namespace Robotics.Tests
                 });
 
                 var lines = TriggerReader.ReadFile(path);
-                Assert.Equal(new[] { 2, 1, 1 }, lines.Select(l => l.Count));
+                Assert.Equal(new[] { 2, 1 }, lines.Select(l => l.Count)); // the broken line is no point
                 Assert.Equal(new[] { 1.5f, 2f, 3f, 4f, 5f, 6f }, new[] { lines[0][0].X, lines[0][0].Y, lines[0][0].Z, lines[0][0].A, lines[0][0].B, lines[0][0].C });
                 Assert.Equal(1, lines[1][0].LineNumber);
-                Assert.Equal(0f, lines[2][0].X);
             }
         }
 

@@ -206,7 +206,8 @@ namespace TrigerAlgorithm
         /// </summary>
         public void Finish()
         {
-            ProcessNewPoint();
+            if (!_startNewLine) // else the last line is done
+                ProcessNewPoint();
         }
         #endregion
     }

@@ -72,6 +72,8 @@ namespace TrigerAlgorithm
                 return;
             if (_startNewLine)
             {
+                if (_raster.Count == 0)
+                    return;
                 _currentRasterLine = _raster[0];
                 _raster.RemoveAt(0);
                 _startNewLine = false;
@@ -124,7 +126,7 @@ namespace TrigerAlgorithm
             // переходим на следующую точку растра
             else
             {
-                for (var i = 0; i < _multiplicityFactor - 1; i++)
+                for (var i = 0; i < _multiplicityFactor - 1 && _currentRasterLine.Count > 1; i++) // the line's last point stays the next one
                 {
                     _rasterPoints.Add(_currentRasterLine[0]);
                     _currentRasterLine.RemoveAt(0);

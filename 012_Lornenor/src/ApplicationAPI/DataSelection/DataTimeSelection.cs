@@ -241,7 +241,7 @@ namespace TrigerAlgorithm
             // переходим на следующую точку растра
             else
             {
-                for (var i = 0; i < _multiplicityFactor - 1; i++)
+                for (var i = 0; i < _multiplicityFactor - 1 && _currentRasterLine.Count > 1; i++) // the line's last point stays the next one
                 {
                     _rasterPoints.Add(_currentRasterLine[0]);
                     _currentRasterLine.RemoveAt(0);
@@ -277,6 +277,8 @@ namespace TrigerAlgorithm
                 }
 
                 #endregion
+                if (minInd < 0)
+                    continue; // no trigger within reach of this raster point
                 var bp = _betweenPoints[minInd];
                 result.Add(
                     new TriggerResultPoint
@@ -362,7 +364,8 @@ namespace TrigerAlgorithm
 
         public void Finish()
         {
-            ProcessNewPoint();
+            if (!_startNewLine) // else the last line is done
+                ProcessNewPoint();
         }
         #endregion
 

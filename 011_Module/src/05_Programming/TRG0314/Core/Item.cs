@@ -115,7 +115,7 @@ namespace Trg0314
             ReadFileDump(string fileName)
         {
             System.IO.StreamReader sr = new System.IO.StreamReader(
-                System.IO.File.Open(fileName, System.IO.FileMode.Open),
+                System.IO.File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read),
                 System.Text.Encoding.ASCII);
 
             string line;

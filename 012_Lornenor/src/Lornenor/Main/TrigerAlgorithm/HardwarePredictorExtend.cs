@@ -23,7 +23,7 @@ namespace TrigerAlgorithm {
         protected new PacketSenderExtend packetSender { get { return (PacketSenderExtend)_packetSender; } }
 
         protected override void InitializePacketSender() {
-            _packetSender = new PacketSenderExtend(_raster.Count, _raster[0].Count);
+            _packetSender = new PacketSenderExtend(_raster.Count, _raster.Max(line => line.Count));
         }
 
         protected override void ClearBuffers() {
@@ -129,7 +129,7 @@ namespace TrigerAlgorithm {
 
         public void Finish(int index, int scan) {
             if (index < dataIDs.GetLength(0)) {
-                for (int y = scan; y < dataIDs.GetLength(1); y++) {
+                for (int y = scan; index >= 0 && y < dataIDs.GetLength(1); y++) {
                     dataIDs[index, y] = null;
                 }
 

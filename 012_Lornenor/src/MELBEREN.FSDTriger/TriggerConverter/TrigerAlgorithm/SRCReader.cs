@@ -144,7 +144,7 @@ namespace TrigerAlgorithm
         /// <returns></returns>
         public static List<List<LANDALIAPoint>> ReadFile(string fileName)
         {
-            System.IO.StreamReader streamReader = new System.IO.StreamReader(System.IO.File.Open(fileName,System.IO.FileMode.Open),Encoding.ASCII); 
+            System.IO.StreamReader streamReader = new System.IO.StreamReader(System.IO.File.Open(fileName,System.IO.FileMode.Open,System.IO.FileAccess.Read,System.IO.FileShare.Read),Encoding.ASCII); 
 
             List<List<LANDALIAPoint>> landaliaData = new List<List<LANDALIAPoint>>();
 
@@ -154,6 +154,8 @@ namespace TrigerAlgorithm
             while (!streamReader.EndOfStream)
             {
                 TriggerPoint landaliaPoint = GetLANDALIAPoint(streamReader.ReadLine());
+                if (landaliaPoint.LineNumber == -1)
+                    continue; // a wrong line is no point
                 if (currentLandaliaSetIndex != landaliaPoint.LineNumber && points.Count > 0)
                 {
                     landaliaData.Add(points);
@@ -181,7 +183,7 @@ namespace TrigerAlgorithm
             if (parts.Length != 10)
             {                
                 System.Diagnostics.Trace.TraceWarning("wrong line in file: " + line);
-                return new TriggerPoint();
+                return new TriggerPoint() { LineNumber = -1 };
             }
 
             TriggerPoint landaliaPoint = new TriggerPoint();
