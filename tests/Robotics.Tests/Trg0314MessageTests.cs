@@ -45,6 +45,7 @@ namespace Robotics.Tests
             Assert.Same(Trg0314Command.PRR, ok.Command);
             Assert.Equal("50", ok.Parameter);
             Assert.Equal("OK CTP.PRR 50", ok.Message_no_EOM);
+            Assert.Null(new Trg0314CommandMessage("OK CTP:START\r\n").Parameter);
 
             var error = new Trg0314CommandMessage("ERROR CTP:START\r\n");
             Assert.False(error.IsStatusOk);
@@ -72,6 +73,7 @@ namespace Robotics.Tests
 
             Assert.Equal("48 45 0A", StringByteConveretr.ByteArrayToHexString(new byte[] { 0x48, 0x45, 0x0A }));
             Assert.Equal(new byte[] { 0x48, 0x45, 0x0A }, StringByteConveretr.HexStringToByteArray("48450A"));
+            Assert.Equal(new byte[] { 0x48, 0x45, 0x0A }, StringByteConveretr.HexStringToByteArray("48 45 0A"));
             Assert.Equal("HELO", ByteToStringConverters.GetString(ByteToStringConverters.GetBytes("HELO")));
         }
 

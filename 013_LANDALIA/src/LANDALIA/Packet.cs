@@ -133,7 +133,7 @@ namespace Trg0314 {
 			int spaceIndex = message.IndexOf(SPACE);
 			int idxSpaceOrEOM = message.IndexOf(SPACE, spaceIndex + 1);
 
-			Parameter = message.Substring(idxSpaceOrEOM + 1).Replace(EOM, string.Empty);
+			Parameter = (idxSpaceOrEOM < 0) ? null : message.Substring(idxSpaceOrEOM + 1).Replace(EOM, string.Empty); // no parameter after the command
 		}
 
 	}

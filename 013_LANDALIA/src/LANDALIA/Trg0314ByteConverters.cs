@@ -19,6 +19,7 @@ namespace Trg0314.Converters {
 		}
 
 		public static byte[] HexStringToByteArray(String hex) {
+			hex = hex.Replace(" ", String.Empty); // as ByteArrayToHexString separates the bytes
 			int NumberChars = hex.Length;
 			byte[] bytes = new byte[NumberChars / 2];
 			for (int i = 0; i < NumberChars; i += 2)
