@@ -46,9 +46,13 @@ namespace SimulationProjectFormat
       if( null == _PackageStream
         || !_PackageStream.CanRead
         || ( writePermissionRequired && !_PackageStream.CanWrite ) )
+      {
+        if( null != _PackageStream )
+          _PackageStream.Dispose();
         _PackageStream = PackageReaderWriter.GetStreamFromPackage( RosPath,
           writePermissionRequired,
           GetEntityPathInsidePackage() );
+      }
       return _PackageStream;
     }
 
