@@ -14,7 +14,7 @@ namespace ColorTables
         private List<float> amplitudes;
         private float gain;
         private float thresholdPC; // in percents from maxValue
-        private float ThresholdAmplutude { get { return maxValue * thresholdPC / 100f; } }
+        private float ThresholdAmplitude { get { return maxValue * thresholdPC / 100f; } }
 
         private Dictionary<ushort, uint> glValues;
 
@@ -80,7 +80,7 @@ namespace ColorTables
         {
             float v = val;
 
-            if (v < ThresholdAmplutude) return Color.FromArgb(0, 0, 0, 0);
+            if (v < ThresholdAmplitude) return Color.FromArgb(0, 0, 0, 0);
 
             float ampl1 = -1;
             float ampl2 = -1;

@@ -166,12 +166,12 @@ namespace ColorTables
             retVal.maxValue = this.maxValue;
             retVal.minValue = this.minValue;
             retVal.Name = this.Name;
-            Dictionary<float, Color> countTable = new Dictionary<float, Color>();
+            Dictionary<float, Color> tableCopy = new Dictionary<float, Color>();
             foreach (KeyValuePair<float, Color> item in table)
             {
-                countTable.Add(item.Key, item.Value);
+                tableCopy.Add(item.Key, item.Value);
             }
-            retVal.table = countTable;
+            retVal.table = tableCopy;
             return retVal;
         }
 
