@@ -106,7 +106,7 @@ namespace Robotics.Tests
             Assert.Equal(-300, new AdjustmentFactorResponce(Answer("IADJ", -300)).Adjustment);
             Assert.Equal(1234, new ScanOnResponce(Answer("SCN1", 1234)).TimeStamp);
             Assert.Equal(5678, new ScanOffResponce(Answer("SCN0", 5678)).TimeStamp);
-            var version = new VersionReaponce(Answer("VERS", 2 + (3 << 16), 44));
+            var version = new VersionResponce(Answer("VERS", 2 + (3 << 16), 44));
             Assert.Equal(new[] { 2, 3, 44 }, new[] { version.Major, version.Minor, version.Build });
             Assert.Same(Packettype.VERS, version.FunctionCode);
 

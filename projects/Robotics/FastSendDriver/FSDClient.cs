@@ -502,9 +502,9 @@ namespace FastSendDriver
             Set(resp.FunctionCode);
         }
 
-        void ProcVERS(byte[] datgram)
+        void ProcVERS(byte[] datagram)
         {
-            var resp = new VersionReaponce(datgram);
+            var resp = new VersionResponce(datagram);
             _Version = string.Format("{0}.{1}:{2}", resp.Major, resp.Minor, resp.Build);
             Set(resp.FunctionCode);
         }

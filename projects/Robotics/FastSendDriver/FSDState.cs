@@ -128,9 +128,9 @@ namespace FastSendDriver
             Trace.TraceInformation("FSDState: scan finished (start timestamp {0}, stop timestamp {1}) = {0}", ScanOnTimestamp, ScanOffTimestamp);
         }
 
-        void ProcVERS(byte[] datgram)
+        void ProcVERS(byte[] datagram)
         {
-            var resp = new VersionReaponce(datgram);
+            var resp = new VersionResponce(datagram);
             Version = string.Format("{0}.{1}:{2}", resp.Major, resp.Minor, resp.Build);
             Trace.TraceInformation("FSDState: version = {0}", Version);
         }

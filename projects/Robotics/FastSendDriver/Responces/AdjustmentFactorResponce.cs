@@ -23,8 +23,8 @@ namespace FastSendDriver.Responces
         public AdjustmentFactorResponce(byte[] datagram)
             : base(datagram)
         {
-            byte[] samplingRate = FSDResponseBase.GetBytes(4, this._Datagram, 8);
-            this.Adjustment = FSDResponseBase.GetInt(samplingRate);
+            byte[] adjustment = FSDResponseBase.GetBytes(4, this._Datagram, 8);
+            this.Adjustment = FSDResponseBase.GetInt(adjustment);
         }
     }
 }

@@ -23,8 +23,8 @@ namespace FastSendDriver.Responces
         public ModeResponce(byte[] datagram)
             : base(datagram)
         {
-            byte[] samplingRate = FSDResponseBase.GetBytes(4, this._Datagram, 8);
-            this.Mode = FSDMode.GetFrom(FSDResponseBase.GetInt(samplingRate));
+            byte[] mode = FSDResponseBase.GetBytes(4, this._Datagram, 8);
+            this.Mode = FSDMode.GetFrom(FSDResponseBase.GetInt(mode));
         }
     }
 }

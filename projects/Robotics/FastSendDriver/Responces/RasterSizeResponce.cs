@@ -23,8 +23,8 @@ namespace FastSendDriver.Responces
         public RasterSizeResponce(byte[] datagram)
             : base(datagram)
         {
-            byte[] samplingRate = FSDResponseBase.GetBytes(4, this._Datagram, 8);
-            this.Raster = FSDResponseBase.GetInt(samplingRate);
+            byte[] raster = FSDResponseBase.GetBytes(4, this._Datagram, 8);
+            this.Raster = FSDResponseBase.GetInt(raster);
         }
     }
 }

@@ -23,8 +23,8 @@ namespace FastSendDriver.Responces
         public ScanOffResponce(byte[] datagram)
             : base(datagram)
         {
-            byte[] samplingRate = FSDResponseBase.GetBytes(4, this._Datagram, 8);
-            this.TimeStamp = FSDResponseBase.GetInt(samplingRate);
+            byte[] timestamp = FSDResponseBase.GetBytes(4, this._Datagram, 8);
+            this.TimeStamp = FSDResponseBase.GetInt(timestamp);
         }
     }
 }

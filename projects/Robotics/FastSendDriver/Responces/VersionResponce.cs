@@ -3,13 +3,13 @@ using FastSendDriver.Enumerations;
 
 namespace FastSendDriver.Responces
 {
-    public class VersionReaponce : FSDResponseBase
+    public class VersionResponce : FSDResponseBase
     {
         public int Major { get; set; }
         public int Minor { get; set; }
         public int Build { get; set; }
 
-        public VersionReaponce(byte[] datagram)
+        public VersionResponce(byte[] datagram)
             : base(datagram)
         {
             byte[] major = FSDResponseBase.GetBytes(2, this._Datagram, 8);
