@@ -85,9 +85,9 @@ namespace FileOperations
                             Trace.WriteLine("Removing problem file");
                             File.Delete(path);
                         }
-                        catch (Exception delHaar)
+                        catch (Exception deleteException)
                         {
-                            Trace.TraceWarning("Cannot delete problem file \"{0}\", exception {1}", path, delHaar);
+                            Trace.TraceWarning("Cannot delete problem file \"{0}\", exception {1}", path, deleteException);
                         }
                         break;
                     case EDeserializeErrorAction.ThrowException: throw;
@@ -95,7 +95,7 @@ namespace FileOperations
                         try
                         {
                             Trace.WriteLine("Recreating problem file with default parameters");
-                            Serialize(path, (new TData()), false);
+                            Serialize(path, new TData(), false);
                         }
                         catch (Exception)
                         {
