@@ -56,11 +56,11 @@ namespace A1560VD
 
     class GainCorrector
     {
-        private const int сti0VoltsValue = 8200;
-        private const int сtiHalfRangeValue = 6928;
+        private const int tgc0VoltsValue = 8200;
+        private const int tgcHalfRangeValue = 6928;
 
-        private const int minctiValue = 1272;
-        private const int ctiRange = 13856;
+        private const int minTgcValue = 1272;
+        private const int tgcRange = 13856;
 
         public int FixedGain { get; private set; }
         public int FineGain { get; private set; }
@@ -77,7 +77,7 @@ namespace A1560VD
             if (gainAdc < 0)
                 gainAdc = 0;
 
-            this.FineGain = (int)((40 - gainAdc) / 40 * 13856 + 1272);
+            this.FineGain = (int)((40 - gainAdc) / 40 * tgcRange + minTgcValue);
 
         }
 

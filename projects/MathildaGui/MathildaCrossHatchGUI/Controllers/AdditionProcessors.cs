@@ -77,11 +77,9 @@ namespace MathildaCrossHatchGUI.Controllers
         {
             foreach (A1560V01AcousticInspectionVector i in data)
             {
-                {
-                    X = i.Ctp[1];
+                X = i.Ctp[1];
 
-                    i.Ctp[0] = Y;
-                }
+                i.Ctp[0] = Y;
             }
             OnDataProcessed(data);
         }

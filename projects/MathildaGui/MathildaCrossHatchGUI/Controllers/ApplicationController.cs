@@ -180,7 +180,7 @@ namespace MathildaCrossHatchGUI.Controllers
             set
             {
                 _gateStart = value;
-                if ((_visualizationProcessor as GateAmplitudeFilteringProcessor) is GateAmplitudeFilteringProcessor h)
+                if (_visualizationProcessor is GateAmplitudeFilteringProcessor h)
                     h.GateStart = (int) _gateStart;
             }
         }
@@ -191,7 +191,7 @@ namespace MathildaCrossHatchGUI.Controllers
             set
             {
                 _gateEnd = value;
-                if ((_visualizationProcessor as GateAmplitudeFilteringProcessor) is GateAmplitudeFilteringProcessor h)
+                if (_visualizationProcessor is GateAmplitudeFilteringProcessor h)
                     h.GateEnd = (int) _gateEnd;
             }
         }

@@ -75,7 +75,7 @@ namespace MathildaCrossHatchGUI.Controllers
         /// Смещение в тиках для QEI. Например, 5 для положительных сигналов, где координаты сетки в тиках от 0 до 127, и будет смещение сетки на 5.
         /// Для случая отрицательных или нулевых координат - ноль.
         /// </summary>
-        int QeiOffsetr { get; set; }
+        int QeiOffset { get; set; }
 
         /// <summary>
         /// Включение триггера.

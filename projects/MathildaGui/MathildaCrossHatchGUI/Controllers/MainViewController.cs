@@ -141,7 +141,6 @@ namespace MathildaCrossHatchGUI.Controllers
                 default:
                     throw new ArgumentOutOfRangeException();
             }
-            ;
         }
 
         public void DrawAscans(AcousticInspectionData data)
@@ -194,7 +193,7 @@ namespace MathildaCrossHatchGUI.Controllers
 
             if (_hPlotVector == null)
             {
-                _hPlotVector = new List<short>((int)HPlotSize);
+                _hPlotVector = new List<short>(HPlotSize);
                 for (int i = 0; i < _hPlotVector.Capacity; i++)
                 {
                     _hPlotVector.Add(0);
@@ -259,14 +258,14 @@ namespace MathildaCrossHatchGUI.Controllers
 
                 foreach (var vector in _cScan)
                 {
-                    var cpt = ((A1560V01AcousticInspectionVector)vector).Ctp[1];
-                    if (cpt < ctpMin)
+                    var ctp = ((A1560V01AcousticInspectionVector)vector).Ctp[1];
+                    if (ctp < ctpMin)
                     {
-                        ctpMin = cpt;
+                        ctpMin = ctp;
                     }
-                    if (cpt > ctpMax)
+                    if (ctp > ctpMax)
                     {
-                        ctpMax = cpt;
+                        ctpMax = ctp;
                     }
                 }
 

@@ -114,9 +114,7 @@ namespace MathildaCrossHatchGUI.Controllers
                 return; // no calibration at this point: left as it is
             for (int i = 0; i < vector.Count; ++i)
             {
-                int t1 = vector[i]*level;
-                int t2 = ascan_type[cscan_pt];
-                int correctedValue = t1/t2;
+                int correctedValue = vector[i]*level/ascan_type[cscan_pt];
                 vector[i] = (short) Math.Max(short.MinValue, Math.Min(short.MaxValue, correctedValue));
             }
         }

@@ -21,9 +21,9 @@ namespace MathildaCrossHatchGUI.ViewModels
         private HeatMapSeries heatMapSeries;
         public double[,] Data  {
             set {
-                heatMapSeries.X1 = (double)(value.GetLength(0));
-                heatMapSeries.Y1 = (double)(value.GetLength(1));
-                heatMapSeries.Data = (value);
+                heatMapSeries.X1 = value.GetLength(0);
+                heatMapSeries.Y1 = value.GetLength(1);
+                heatMapSeries.Data = value;
                 CscanPlotModel.InvalidatePlot(true);
             }
         }
@@ -350,7 +350,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 if (_a1560.BurstDampDurationNs == value) return;
                 try
                 {
-                    _a1560.BurstDampDurationNs = (value);
+                    _a1560.BurstDampDurationNs = value;
                 }
                 catch (Exception e)
                 {
@@ -364,7 +364,7 @@ namespace MathildaCrossHatchGUI.ViewModels
             {
                 try
                 {
-                    _a1560.PulseVoltage = (value);
+                    _a1560.PulseVoltage = value;
                 }
                 catch (Exception e)
                 {
@@ -446,7 +446,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         public bool AcquireOnce
         {
             get {
-                return this._a1560.TriggeringMode == 0;
+                return this._a1560.TriggeringMode == (int)TriggeringModeType.Manual;
                         
             }
             set
@@ -456,7 +456,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                     try
                     {
                         this._a1560.Stop();
-                        this._a1560.TriggeringMode = 0; // once
+                        this._a1560.TriggeringMode = (int)TriggeringModeType.Manual; // once
                     }
                     catch (Exception e) { }
                 }
@@ -468,7 +468,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         {
             get
             {
-                return this._a1560.TriggeringMode == 2;
+                return this._a1560.TriggeringMode == (int)TriggeringModeType.Ctp;
 
             }
             set
@@ -477,7 +477,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 try
                 {
                     this._a1560.Stop();
-                    this._a1560.TriggeringMode = 2; // on CTP
+                    this._a1560.TriggeringMode = (int)TriggeringModeType.Ctp; // on CTP
                     this.MainLogicControllerModel.StartTake();
                     this._a1560.Start();
                     
@@ -489,7 +489,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         {
             get
             {
-                return this._a1560.TriggeringMode == 5;
+                return this._a1560.TriggeringMode == (int)TriggeringModeType.Pulse;
 
             }
             set
@@ -498,7 +498,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 try
                 {
                     this._a1560.Stop();
-                    this._a1560.TriggeringMode = 5; // on TTL
+                    this._a1560.TriggeringMode = (int)TriggeringModeType.Pulse; // on TTL
                     this.MainLogicControllerModel.StartTake();
                     this._a1560.Start();
 
@@ -510,7 +510,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         {
             get
             {
-                return this._a1560.TriggeringMode == 4;
+                return this._a1560.TriggeringMode == (int)TriggeringModeType.Slave;
 
             }
             set
@@ -519,7 +519,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 try
                 {
                     this._a1560.Stop();
-                    this._a1560.TriggeringMode = 4; // on sync
+                    this._a1560.TriggeringMode = (int)TriggeringModeType.Slave; // on sync
                     this.MainLogicControllerModel.StartTake();
                     this._a1560.Start();
 
@@ -531,7 +531,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         {
             get
             {
-                return this._a1560.TriggeringMode == 3;
+                return this._a1560.TriggeringMode == (int)TriggeringModeType.Sensor;
                 
             }
             set
@@ -540,7 +540,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 try
                 {
                     this._a1560.Stop();
-                    this._a1560.TriggeringMode = 3; // on encoder
+                    this._a1560.TriggeringMode = (int)TriggeringModeType.Sensor; // on encoder
                     this.MainLogicControllerModel.StartTake();
                     this._a1560.Start();
 
@@ -552,7 +552,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         {
             get
             {
-                return this._a1560.TriggeringMode == 1;                
+                return this._a1560.TriggeringMode == (int)TriggeringModeType.Timed;                
             }
             set
             {
@@ -560,7 +560,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                 try
                 {
                     this._a1560.Stop();
-                    this._a1560.TriggeringMode = 1; // periodically
+                    this._a1560.TriggeringMode = (int)TriggeringModeType.Timed; // periodically
                     this.MainLogicControllerModel.StartTake();
                     this._a1560.Start();
 
@@ -575,7 +575,7 @@ namespace MathildaCrossHatchGUI.ViewModels
         }
         public string BitrateText
         {
-            get { return ((double) _a1560.CurrentBitRate/(1024.0*1024.0)).ToString("F") + " Mb/s"; }
+            get { return (_a1560.CurrentBitRate/(1024.0*1024.0)).ToString("F") + " Mb/s"; }
         }
 
         
@@ -659,7 +659,7 @@ namespace MathildaCrossHatchGUI.ViewModels
 
         public double CtpEmuFrequencyHz
         {
-            get { return _a1560.TriggeringIntervalUs == 0 ? 0.0 : (1000000.0 / (double)_a1560.TriggeringIntervalUs); }
+            get { return _a1560.TriggeringIntervalUs == 0 ? 0.0 : (1000000.0 / _a1560.TriggeringIntervalUs); }
             set
             {
                 try
@@ -895,7 +895,7 @@ namespace MathildaCrossHatchGUI.ViewModels
                     case "Scan":
                         try
                         {
-                            if (_a1560.TriggeringMode == 0)
+                            if (_a1560.TriggeringMode == (int)TriggeringModeType.Manual)
                             {
                                 _a1560?.Start();
                             }
