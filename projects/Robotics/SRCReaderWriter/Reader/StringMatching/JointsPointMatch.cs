@@ -34,8 +34,7 @@ namespace SRCReaderWriter.Reader.StringMatching
         {
             if (strToSearch.Contains(this.MatchPrefix))
             {
-                var position = new JointsPosition(RobotCoordinatesConverter.GetJointsFromLANDALIAString(strToSearch));
-                return position;
+                return new JointsPosition(RobotCoordinatesConverter.GetJointsFromLANDALIAString(strToSearch));
             }
 
             return null;
