@@ -100,10 +100,10 @@ namespace Trg0314
             return result;
         }
 
-        public static System.Collections.Generic.List<Trg0314.CoordPlus> ReadTrgDmp(string pcapngFilePath)
+        public static System.Collections.Generic.List<Trg0314.CoordPlus> ReadTrgDmp(string trgDmpFilePath)
         {
             System.Collections.Generic.List<System.Collections.Generic.List<TrigerAlgorithm.TriggerPoint>>
-                raster = ReadFileDump(pcapngFilePath);
+                raster = ReadFileDump(trgDmpFilePath);
             System.Collections.Generic.List<Trg0314.CoordPlus> result = new List<Trg0314.CoordPlus>();
 
             ConvertListOfListsToList(raster, result);

@@ -94,13 +94,11 @@ namespace Trg0314
         }
         private void ConnectionHandler(IAsyncResult result)
         {
-            TcpClient client = null;
             try
             {
                 if (Listener != null)
                 {
-                    client = Listener.EndAcceptTcpClient(result);
-                    Client = client;
+                    Client = Listener.EndAcceptTcpClient(result);
                     Stream = Client.GetStream();
                     BWListenerStart();
                 }
@@ -126,8 +124,6 @@ namespace Trg0314
         }
         private void DoWorkListener(object sender, DoWorkEventArgs e)
         {
-            int counter = 0;
-            counter++;
             try
             {
                 Stream.BeginRead(buf, 0, buf.Length, OnBeginRead, Stream);
@@ -142,14 +138,14 @@ namespace Trg0314
             try
             {
                 NetworkStream ns = (NetworkStream)ar.AsyncState;
-                int l = ns.EndRead(ar);
-                if (l == 0)
+                int count = ns.EndRead(ar);
+                if (count == 0)
                     return; // the client closed the connection
-                byte[] buffer = new byte[l];
-                Array.Copy(buf, 0, buffer, 0, l);
+                byte[] buffer = new byte[count];
+                Array.Copy(buf, 0, buffer, 0, count);
                 if (DoNeedAnswer)
                    ns.Write(buffer, 0, buffer.Length);
-                if (l > 0)
+                if (count > 0)
                     RiseOnPacketReceived(buffer);
                 Array.Clear(buf, 0, buf.Length);
                 ns.BeginRead(buf, 0, buf.Length, OnBeginRead, ns);

@@ -146,17 +146,17 @@ namespace Trg0314
         
         public Trg0314DataMessage Dequeue()
         {
-            Trg0314DataMessage str = null;
+            Trg0314DataMessage message = null;
             try
             {
-                _Queue.TryDequeue(out str);
+                _Queue.TryDequeue(out message);
             }
             catch (Exception e)
             {
                 Trace.TraceWarning("(TRG0314Actor): exception in dequeue: {0}", e);
                 throw e;
             }
-            return str;
+            return message;
         }
 
         internal void Reset()

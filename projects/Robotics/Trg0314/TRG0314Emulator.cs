@@ -28,15 +28,15 @@ namespace Trg0314
 
         public event Action OnEmulatorStopped;
 
-        private static readonly object _obj = new object();
+        private static readonly object _Lock = new object();
         BackgroundWorker BWData;
         private Thread _WorkerThread;
 
         private static string _CtpDelay = "CTP.DELAY";
         private static string _CtpDebug = "CTP.DEBUG";
-        private static string _CtPRR = "CTP.PRR";
-        private static string _CtPacketIdStart = "CTP.PACKET_ID_START";
-        private static string _CtPacketIdIncr = "CTP.PACKET_ID_INCR";
+        private static string _CtpPrr = "CTP.PRR";
+        private static string _CtpPacketIdStart = "CTP.PACKET_ID_START";
+        private static string _CtpPacketIdIncr = "CTP.PACKET_ID_INCR";
         private static string _CtpMode = "CTP.MODE";
         private static string _CtpWaitForLandalia = "CTP.WAIT_FOR_LANDALIA";
         private static string _CtpStart = "CTP:START";
@@ -112,7 +112,7 @@ namespace Trg0314
                             trg0314Actor.CurPosX = 0;
                             trg0314Actor.CurPosY = 0;
                             trg0314Actor.CurPosZ = 0;
-                            lock (_obj)
+                            lock (_Lock)
                             {
                                 Trg0314DataMessage dmessage = new Trg0314DataMessage(
                                     CtpState,
@@ -138,7 +138,7 @@ namespace Trg0314
                         {
                             uint CtpState = 1;
                             //emulator follow landalia moving
-                            lock (_obj)
+                            lock (_Lock)
                             {
                                 Trg0314DataMessage trgMessage = Trg0314Actor.Dequeue();//get a point from a queue. If it is empty - send the current position to LANDALIA
                                 Trg0314DataMessage dmessage;
@@ -213,7 +213,7 @@ namespace Trg0314
         {
             Trace.TraceInformation("TRG0314Emulator: starting emulator with ip={0}, command port={1}, data port={2}, landalia port={3}", Ip, PortCmd, PortData, PortLANDALIA);
 
-            lock (_obj)
+            lock (_Lock)
             {
                 IsLandaliaStartedSending = true;
             }
@@ -249,7 +249,7 @@ namespace Trg0314
         {
             Trace.TraceInformation("TRG0314Emulator: stopping emulator with ip={0}, command port={1}, data port={2}, landalia port={3}", Ip, PortCmd, PortData, PortLANDALIA);
 
-            lock (_obj)
+            lock (_Lock)
             {
                 IsLandaliaStartedSending = false;
             }
@@ -297,7 +297,7 @@ namespace Trg0314
                 ack = false;
                 Trace.TraceInformation("TRG0314Emulator: processing {0}", curStr);
                 
-                lock (_obj)
+                lock (_Lock)
                 {
                     string strCmd = string.Empty;
 
@@ -331,13 +331,13 @@ namespace Trg0314
                             strCmd = string.Format("{0} {1}", curStr, Trg0314Actor.Debug);
                         }
                     }
-                    if (Regex.IsMatch(curStr, _CtPRR))
+                    if (Regex.IsMatch(curStr, _CtpPrr))
                     {
                         ack = true;
-                        if (Regex.IsMatch(curStr, string.Format("{0} [0-9]+$", _CtPRR)))
+                        if (Regex.IsMatch(curStr, string.Format("{0} [0-9]+$", _CtpPrr)))
                         {
                             Trg0314Actor.PRR = UInt32.Parse(
-                                Regex.Match(curStr, string.Format("{0} ([0-9]+)", _CtPRR)).Groups[1].
+                                Regex.Match(curStr, string.Format("{0} ([0-9]+)", _CtpPrr)).Groups[1].
                                 Value);
                             strCmd = curStr;
                         }
@@ -346,13 +346,13 @@ namespace Trg0314
                             strCmd = string.Format("{0} {1}", curStr, Trg0314Actor.PRR);
                         }
                     }
-                    if (Regex.IsMatch(curStr, _CtPacketIdStart))
+                    if (Regex.IsMatch(curStr, _CtpPacketIdStart))
                     {
                         ack = true;
-                        if (Regex.IsMatch(curStr, string.Format("{0} [0-9]+$", _CtPacketIdStart)))
+                        if (Regex.IsMatch(curStr, string.Format("{0} [0-9]+$", _CtpPacketIdStart)))
                         {
                             Trg0314Actor.PacketIdStart = UInt32.Parse(
-                                Regex.Match(curStr, string.Format("{0} ([0-9]+)", _CtPacketIdStart)).Groups[1].
+                                Regex.Match(curStr, string.Format("{0} ([0-9]+)", _CtpPacketIdStart)).Groups[1].
                                     Value);
                             strCmd = curStr;
                         }
@@ -361,13 +361,13 @@ namespace Trg0314
                             strCmd = string.Format("{0} {1}", curStr, Trg0314Actor.PacketIdStart);
                         }
                     }
-                    if (Regex.IsMatch(curStr, _CtPacketIdIncr))
+                    if (Regex.IsMatch(curStr, _CtpPacketIdIncr))
                     {
                         ack = true;
-                        if (Regex.IsMatch(curStr, string.Format("{0} [0-9]+$", _CtPacketIdIncr)))
+                        if (Regex.IsMatch(curStr, string.Format("{0} [0-9]+$", _CtpPacketIdIncr)))
                         {
                             Trg0314Actor.PacketIdIncr = UInt32.Parse(
-                                Regex.Match(curStr, string.Format("{0} ([0-9]+)", _CtPacketIdIncr)).Groups[1].
+                                Regex.Match(curStr, string.Format("{0} ([0-9]+)", _CtpPacketIdIncr)).Groups[1].
                                     Value);
                             strCmd = curStr;
                         }
@@ -475,7 +475,7 @@ namespace Trg0314
                 return;
             }
             
-            lock(_obj)
+            lock(_Lock)
             {
                 Trg0314Actor.CurPosX = x;
                 Trg0314Actor.CurPosY = y;
@@ -491,7 +491,7 @@ namespace Trg0314
                 if (Trg0314Actor.Mode == 4 && Trg0314Actor.CurState == 1)
                 {
                     uint CtpState = 1;
-                    lock (_obj)
+                    lock (_Lock)
                     {
                         Trg0314DataMessage dmessage = new Trg0314DataMessage(
                             CtpState,

@@ -268,7 +268,7 @@ namespace Trg0314
             TcpClient cl = new TcpClient();
             Trace.TraceInformation(String.Format("Trg0314Client: connecting to the host {0}:{1}", ip, port));
             var res = cl.BeginConnect(ip, port, null, null);
-            var success = res.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds((double)1000));
+            var success = res.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(1000));
             if (!success)
             {
                 Trace.TraceWarning(String.Format("Trg0314Client: the host {0}:{1} is unreachable",
@@ -1037,7 +1037,7 @@ namespace Trg0314
                 {
                     for (var k = 0; k < raster[i].Count; k++)
                     {
-                        byte[] bI = BitConverter.GetBytes((long)((long)i << 32) + (i % 2 == 1 ? raster[i].Count - k - 1 : k));
+                        byte[] bI = BitConverter.GetBytes(((long)i << 32) + (i % 2 == 1 ? raster[i].Count - k - 1 : k));
                         byte[] b0 = BitConverter.GetBytes((float)raster[i][k][0]);
                         byte[] b1 = BitConverter.GetBytes((float)raster[i][k][1]);
                         byte[] b2 = BitConverter.GetBytes((float)raster[i][k][2]);

@@ -48,16 +48,14 @@ namespace Trg0314
         /// <returns>コマンド全体をbyte[]型で得ます。</returns>
         public byte[] GetWholeCommand_bytes()
         {
-            byte[] ret = System.Text.Encoding.ASCII.GetBytes(this.GetWholeCommand_str(true));
-            return ret;
+            return System.Text.Encoding.ASCII.GetBytes(this.GetWholeCommand_str(true));
         }
 
         /// <summary>パラメータがない場合のコマンドのみをstring型で得ます。パラメータがあってもなかったとして処理します。</summary>
         /// <returns>パラメータがない場合のコマンドのみをstring型で得ます。</returns>
         public string GetComplexCommand_str()
         {
-            string ret = string.Format("{0}{1}{2}", Module.Name, Separator.Name, Command.Name);
-            return ret;
+            return string.Format("{0}{1}{2}", Module.Name, Separator.Name, Command.Name);
         }
 
         /// <summary>

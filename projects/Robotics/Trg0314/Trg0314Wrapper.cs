@@ -199,7 +199,7 @@ namespace Trg0314
             Trg0314Client.CtpPacketIdStart = Params.PacketIdStart;
             Trg0314Client.CtpPrr = Params.PRR;
             Trg0314Client.CtpWaitForLandalia = Params.WaitForLandalia;
-            Trg0314Client.CtpDelay = (long)Params.Delay;
+            Trg0314Client.CtpDelay = Params.Delay;
             RasterMultiplicity = Params.RasterMultiplicity;
             RasterPathFine = Params.RasterPathFine;
 

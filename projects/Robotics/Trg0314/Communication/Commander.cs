@@ -140,28 +140,25 @@ namespace Trg0314.Communication
 
                     for (int i = 0; i < buffer.Length; i++)
                     {
-                        var l = buffer[i];
+                        var character = buffer[i];
 
-                        if (l == 13)
+                        if (character == 13)
                             _RByteFlag = true;
-                        if (l == 10)
+                        if (character == 10)
                             _NByteFlag = true;
 
-                        last.Add(l);
+                        last.Add(character);
 
                         if (_RByteFlag && _NByteFlag)
                         {
                             _RByteFlag = _NByteFlag = false;
 
-                            var s1 = Encoding.ASCII.GetString(last.ToArray());
-                            var m1 = new Trg0314CommandMessage(s1);
+                            var text = Encoding.ASCII.GetString(last.ToArray());
+                            var message = new Trg0314CommandMessage(text);
 
-                            var s2 = m1.Message.Replace("\r\n", "\\r\\n");
-                            {
-                                _LastOkMessage = s2;
-                                _WaitOKMessage.Set();
-                                RiseOnPacketReceived(m1);
-                            }
+                            _LastOkMessage = message.Message.Replace("\r\n", "\\r\\n");
+                            _WaitOKMessage.Set();
+                            RiseOnPacketReceived(message);
 
                             last.Clear();
                         }

@@ -9,10 +9,10 @@ namespace Trg0314.Communication
     {
         public static TcpState GetState(this TcpClient tcpClient)
         {
-            var foo = IPGlobalProperties.GetIPGlobalProperties()
+            var connection = IPGlobalProperties.GetIPGlobalProperties()
                 .GetActiveTcpConnections()
                 .FirstOrDefault(x => x.LocalEndPoint.Equals(tcpClient?.Client?.LocalEndPoint) && x.RemoteEndPoint.Equals(tcpClient?.Client?.RemoteEndPoint));
-            return foo != null ? foo.State : TcpState.Unknown;
+            return connection != null ? connection.State : TcpState.Unknown;
         }
     }
 }
