@@ -142,26 +142,26 @@ namespace TrigerAlgorithm
 
         private Queue<TriggerPoint> ConvertTimeToPoints(TriggerPoint point)
         {
-            int reapeatTime = 1;
-            var tempID = 0F;
+            int repeatTime = 1;
+            var lastDelay = 0F;
 
             for (int i = 0; i < _samePointsWithDiffTime.Count; i++)
             {
-                if (_samePointsWithDiffTime[i].TimeDelay_mus < tempID)
-                    reapeatTime++;
+                if (_samePointsWithDiffTime[i].TimeDelay_mus < lastDelay)
+                    repeatTime++;
 
-                tempID = _samePointsWithDiffTime[i].TimeDelay_mus;
+                lastDelay = _samePointsWithDiffTime[i].TimeDelay_mus;
 
-                _samePointsWithDiffTime[i].TimeDelay_mus = _samePointsWithDiffTime[i].TimeDelay_mus + (reapeatTime - 1) * KUKAstepTime - KUKAdelayTime;
+                _samePointsWithDiffTime[i].TimeDelay_mus = _samePointsWithDiffTime[i].TimeDelay_mus + (repeatTime - 1) * KUKAstepTime - KUKAdelayTime;
             }
 
-            var h1 = _lastPoint.X;
-            var h2 = _lastPoint.Y;
-            var h3 = _lastPoint.Z;
+            var lastX = _lastPoint.X;
+            var lastY = _lastPoint.Y;
+            var lastZ = _lastPoint.Z;
 
-            var dx = point.X - h1;
-            var dy = point.Y - h2;
-            var dz = point.Z - h3;
+            var dx = point.X - lastX;
+            var dy = point.Y - lastY;
+            var dz = point.Z - lastZ;
 
             var normMult = (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
 
@@ -169,7 +169,7 @@ namespace TrigerAlgorithm
             var normY = dy / normMult;
             var normZ = dz / normMult;
 
-            var stepDist = normMult / (KUKAstepTime * reapeatTime);
+            var stepDist = normMult / (KUKAstepTime * repeatTime);
 
             var result = new Queue<TriggerPoint>();
 
@@ -179,9 +179,9 @@ namespace TrigerAlgorithm
                 TriggerPoint tempPoint = _samePointsWithDiffTime[i];
                 float correctDist = stepDist * tempPoint.TimeDelay_mus;
 
-                tempPoint.X = h1 + normX * correctDist;
-                tempPoint.Y = h2 + normY * correctDist;
-                tempPoint.Z = h3 + normZ * correctDist;
+                tempPoint.X = lastX + normX * correctDist;
+                tempPoint.Y = lastY + normY * correctDist;
+                tempPoint.Z = lastZ + normZ * correctDist;
 
                 result.Enqueue(tempPoint);
             }

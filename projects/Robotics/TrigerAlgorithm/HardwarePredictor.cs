@@ -54,7 +54,7 @@ namespace TrigerAlgorithm {
 
             if (RobotJittering()) { return; }
 
-            while (FindNexPoint()) {
+            while (FindNextPoint()) {
                 _currentScan_i++;
                 _currentDistance = startDistance;
 
@@ -70,9 +70,9 @@ namespace TrigerAlgorithm {
 
         protected bool RobotJittering() {
             RasterPoint currentRasterPoint = _raster[_currentIndex_k][_currentScan_i];
-            LANDALIAPoint cuttentPoint = LastPoint;
+            LANDALIAPoint currentPoint = LastPoint;
 
-            float distance = currentRasterPoint.Distance(cuttentPoint);
+            float distance = currentRasterPoint.Distance(currentPoint);
 
             if (distance <= _currentDistance) {
                 _currentDistance = distance;
@@ -81,7 +81,7 @@ namespace TrigerAlgorithm {
             return (distance > distanceEpsilon);
         }
 
-        protected bool FindNexPoint() {
+        protected bool FindNextPoint() {
             RasterPoint rasterPoint = _raster[_currentIndex_k][_currentScan_i];
             
             float timeToRasterPoint;
@@ -225,8 +225,7 @@ namespace TrigerAlgorithm {
 
         protected void GetLastStep(out LANDALIAPoint p1, out LANDALIAPoint p2) {
             if (Distance == 0) { throw new Exception(); }
-            int index = -1;
-            index = _distancesBuffer.Count - 1;
+            int index = _distancesBuffer.Count - 1;
             for (; index >= 0; index--) {
                 if (_distancesBuffer[index] != 0) { break; }
             }

@@ -18,7 +18,7 @@ namespace TrigerAlgorithm {
             ProceedPoint();
         }
 
-        protected List<List<IDdelay>> _idDelayBuffser = new List<List<IDdelay>>();
+        protected List<List<IDdelay>> _idDelayBuffer = new List<List<IDdelay>>();
 
         protected new PacketSenderExtend packetSender { get { return (PacketSenderExtend)_packetSender; } }
 
@@ -28,19 +28,19 @@ namespace TrigerAlgorithm {
 
         protected override void ClearBuffers() {
             base.ClearBuffers();
-            _idDelayBuffser.Clear();
+            _idDelayBuffer.Clear();
         }
 
         protected void AddToBuffer(LANDALIAPoint point, List<IDdelay> delays) {
             if (_landaliaPointsBuffer.Count == _depth) {
-                _idDelayBuffser.RemoveAt(0);
+                _idDelayBuffer.RemoveAt(0);
             }
-            _idDelayBuffser.Add(delays);
+            _idDelayBuffer.Add(delays);
             AddToBuffer(point);
         }
 
         protected LANDALIAPoint LastLandaliaPoint { get { return _landaliaPointsBuffer[_landaliaPointsBuffer.Count - 1]; } }
-        protected List<IDdelay> LastIdDelay { get { return _idDelayBuffser[_idDelayBuffser.Count - 1]; } }
+        protected List<IDdelay> LastIdDelay { get { return _idDelayBuffer[_idDelayBuffer.Count - 1]; } }
 
         protected override void SendFoundPosition(float timeToRasterPoint) {
             IDdelay idDelay = FindDelayID(timeToRasterPoint);

@@ -114,7 +114,7 @@ namespace TrigerAlgorithm {
 
         public void SetRaster(List<List<RasterPoint>> raster, int multiplicityFactor) {
             _raster = raster;
-            AnalizeRaster();
+            AnalyseRaster();
             _isInit = true;
             
             _startNewLine = true;
@@ -123,7 +123,7 @@ namespace TrigerAlgorithm {
             _currentLANDALIALine = new List<TriggerPoint>();
         }
 
-        protected void AnalizeRaster() {
+        protected void AnalyseRaster() {
             float maxLineLength = 0;
             for (int i = 0; i < _raster.Count; i++) {
                 float rasterLineLength = LineLength(_raster[i]);

@@ -11,7 +11,7 @@ namespace TrigerAlgorithm {
             float cy = lineY2 - lineY1;
             float cz = lineZ2 - lineZ1;
 
-            if (cx == 0 && cy == 0 && cz == 0) { return false; };
+            if (cx == 0 && cy == 0 && cz == 0) { return false; }
 
             float mult = -((lineX1 - pointX) * cx + (lineY1 - pointY) * cy + (lineZ1 - pointZ) * cz) / (cx * cx + cy * cy + cz * cz);
 
