@@ -56,7 +56,7 @@ namespace Robotics.Tests
             var fsd = new Trg0314CommandMessage("FSD.ANSWER 56 45 52 53\r\n");
             Assert.True(fsd.IsFsdAnswer);
             Assert.Equal("FSD.ANSWER", fsd.ComplexCommand);
-            Assert.Equal(Encoding.ASCII.GetBytes("VERS"), StringByteConveretr.HexStringToByteArray(fsd.Parameter.Replace(" ", "")));
+            Assert.Equal(Encoding.ASCII.GetBytes("VERS"), StringByteConverter.HexStringToByteArray(fsd.Parameter.Replace(" ", "")));
         }
 
         [Fact]
@@ -71,9 +71,9 @@ namespace Robotics.Tests
             Assert.Equal(5.76f, copy.Delta_mus, 3);
             Assert.Equal(6.25f, copy.Ctp_c);
 
-            Assert.Equal("48 45 0A", StringByteConveretr.ByteArrayToHexString(new byte[] { 0x48, 0x45, 0x0A }));
-            Assert.Equal(new byte[] { 0x48, 0x45, 0x0A }, StringByteConveretr.HexStringToByteArray("48450A"));
-            Assert.Equal(new byte[] { 0x48, 0x45, 0x0A }, StringByteConveretr.HexStringToByteArray("48 45 0A"));
+            Assert.Equal("48 45 0A", StringByteConverter.ByteArrayToHexString(new byte[] { 0x48, 0x45, 0x0A }));
+            Assert.Equal(new byte[] { 0x48, 0x45, 0x0A }, StringByteConverter.HexStringToByteArray("48450A"));
+            Assert.Equal(new byte[] { 0x48, 0x45, 0x0A }, StringByteConverter.HexStringToByteArray("48 45 0A"));
             Assert.Equal("HELO", ByteToStringConverters.GetString(ByteToStringConverters.GetBytes("HELO")));
         }
 

@@ -116,12 +116,12 @@ namespace Trg0314 {
 			}
 
 			string status = message.Substring(0, spaceIndex);
-			string larComplex = message.Substring(spaceIndex + 1, idxSpaceOrEOM - status.Length - 1);
+			string complexCommand = message.Substring(spaceIndex + 1, idxSpaceOrEOM - status.Length - 1);
 
-			string[] moduleCommand = larComplex.Split(Trg0314Separator.DOT.Name, Trg0314Separator.COLON.Name);
+			string[] moduleCommand = complexCommand.Split(Trg0314Separator.DOT.Name, Trg0314Separator.COLON.Name);
 
 			string moduleName = moduleCommand[0];
-			char separatorName = larComplex.Substring(moduleName.Length, 1)[0];
+			char separatorName = complexCommand.Substring(moduleName.Length, 1)[0];
 			string commandName = moduleCommand[1];
 
 			Module = Trg0314Module.GetFrom(moduleName);
@@ -223,16 +223,16 @@ namespace Trg0314 {
 		}
 
 		public Trg0314DataMessage(byte[] data) {
-			Ctp_info_id = System.BitConverter.ToUInt32(data, (0));
-			Path = System.BitConverter.ToInt16(data, (4));
-			Delta_step = System.BitConverter.ToUInt16(data, (6));
-			Ctp_packet_id = System.BitConverter.ToUInt64(data, (8));
-			Ctp_x = System.BitConverter.ToSingle(data, (16));
-			Ctp_y = System.BitConverter.ToSingle(data, (20));
-			Ctp_z = System.BitConverter.ToSingle(data, (24));
-			Ctp_a = System.BitConverter.ToSingle(data, (28));
-			Ctp_b = System.BitConverter.ToSingle(data, (32));
-			Ctp_c = System.BitConverter.ToSingle(data, (36));
+			Ctp_info_id = System.BitConverter.ToUInt32(data, 0);
+			Path = System.BitConverter.ToInt16(data, 4);
+			Delta_step = System.BitConverter.ToUInt16(data, 6);
+			Ctp_packet_id = System.BitConverter.ToUInt64(data, 8);
+			Ctp_x = System.BitConverter.ToSingle(data, 16);
+			Ctp_y = System.BitConverter.ToSingle(data, 20);
+			Ctp_z = System.BitConverter.ToSingle(data, 24);
+			Ctp_a = System.BitConverter.ToSingle(data, 28);
+			Ctp_b = System.BitConverter.ToSingle(data, 32);
+			Ctp_c = System.BitConverter.ToSingle(data, 36);
 		}
 
 		public byte[] StringToBytes(string str) {

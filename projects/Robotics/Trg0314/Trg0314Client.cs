@@ -951,7 +951,7 @@ namespace Trg0314
             Trace.TraceInformation("Trg0314Client: fsd >>> {0}", fsdCommand.ToString());
 
             var buff = fsdCommand.GetDatagram();
-            var hs = StringByteConveretr.ByteArrayToHexString(buff);
+            var hs = StringByteConverter.ByteArrayToHexString(buff);
 
             var command = new Trg0314FsdSend(hs);
             SendCommand(command);
@@ -1307,7 +1307,7 @@ namespace Trg0314
             Trace.TraceInformation("Trg0314Client: cmd <<< {0}", message.Message_no_EOM);
             if (!message.IsFsdAnswer) throw new Exception("");
 
-            FsdState.ParseIngoingCommand(StringByteConveretr.HexStringToByteArray(message.Parameter.Replace(" ", String.Empty)));
+            FsdState.ParseIngoingCommand(StringByteConverter.HexStringToByteArray(message.Parameter.Replace(" ", String.Empty)));
             Set(message.ComplexCommand);
         }
 

@@ -12,10 +12,9 @@ namespace Trg0314.Converters {
 		}
 	}
 
-	public static class StringByteConveretr {
+	public static class StringByteConverter {
 		public static string ByteArrayToHexString(byte[] ba) {
-			string hex = BitConverter.ToString(ba).Replace("-", " ");
-			return hex;
+			return BitConverter.ToString(ba).Replace("-", " ");
 		}
 
 		public static byte[] HexStringToByteArray(String hex) {

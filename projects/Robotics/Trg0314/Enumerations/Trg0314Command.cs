@@ -63,9 +63,9 @@ namespace Trg0314.Enumerations {
 		}
 
 		public static Trg0314Command GetFrom(string name) {
-			Trg0314Command lar = null;
-			if (_NameDict.TryGetValue(name, out lar)) {
-				return lar;
+			Trg0314Command found = null;
+			if (_NameDict.TryGetValue(name, out found)) {
+				return found;
 			}
 			else {
 				throw new Exception(string.Format("Trg0314Command: unknown name {0}", name));

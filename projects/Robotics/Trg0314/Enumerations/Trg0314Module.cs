@@ -29,9 +29,9 @@ namespace Trg0314.Enumerations {
 		}
 
 		public static Trg0314Module GetFrom(string name) {
-			Trg0314Module lar = null;
-			if (_NameDict.TryGetValue(name, out lar)) {
-				return lar;
+			Trg0314Module found = null;
+			if (_NameDict.TryGetValue(name, out found)) {
+				return found;
 			}
 			else {
 				throw new Exception(string.Format("Trg0314Module: unknown name {0}", name));

@@ -23,9 +23,9 @@ namespace Trg0314.Enumerations {
 		}
 
 		public static Trg0314Separator GetFrom(char name) {
-			Trg0314Separator lar = null;
-			if (_NameDict.TryGetValue(name, out lar)) {
-				return lar;
+			Trg0314Separator found = null;
+			if (_NameDict.TryGetValue(name, out found)) {
+				return found;
 			}
 			else {
 				throw new Exception(string.Format("Trg0314Separator: unknown name {0}", name));
